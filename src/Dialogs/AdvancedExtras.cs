@@ -1,0 +1,84 @@
+/*
+ * Holds extra settings as a plain bag of properties with default values. Nothing here checks or
+ * limits what is assigned.
+ */
+using MpcHcVideoEditor.Models;
+
+namespace MpcHcVideoEditor.Dialogs
+{
+    /// <summary>
+    /// Extra settings, each starting at the value a fresh install gets.
+    /// </summary>
+    public sealed class AdvancedExtras
+    {
+        /// <summary>
+        /// Defaults to false.
+        /// </summary>
+        public bool      BlockHotkeyInPlayer { get; set; }
+
+        /// <summary>
+        /// Folder paths start as empty strings rather than null.
+        /// </summary>
+        public string SaveToFolder  { get; set; } = "";
+
+        public string QuickSaveFolder { get; set; } = "";
+
+        public string PlaylistFolder { get; set; } = "";
+
+        /// <summary>
+        /// The hotkey starts as HotkeyBinding.None.
+        /// </summary>
+        public HotkeyBinding Hotkey { get; set; } = HotkeyBinding.None;
+
+        // --- the way the clips are viewed, and what the seek bar is painted in -----
+
+        /// <summary>How the clip list is shown; "list" by default.</summary>
+        public string View { get; set; } = "list";
+
+        // Each part of the seek bar can be given a colour of its own. "theme" means
+        // the theme's colour and is what a fresh install gets.
+        public string SeekbarColor       { get; set; } = "theme";
+        /// <summary>
+        /// "theme" is the same word the seek-bar dialog's Reset writes and that its Resolve treats
+        /// as following the theme.
+        /// </summary>
+        public string SeekbarBorderColor { get; set; } = "theme";
+        public string SeekbarTrackColor  { get; set; } = "theme";
+        public string SeekbarMarkColor   { get; set; } = "theme";
+        public string SeekbarPlayheadColor { get; set; } = "theme";
+        public string SeekbarWaveformColor { get; set; } = "theme";
+
+        public bool ShowStatusbar { get; set; } = true;
+        /// <summary>
+        /// The two heights default to 160 and 30. The status bar, its clock and its flash start on.
+        /// </summary>
+        public double ConsoleLogHeight { get; set; } = 160;
+        public bool ConsoleLogTimes { get; set; } = true;
+        public bool ShowStatusbarClock { get; set; } = true;
+        public bool StatusbarFlash { get; set; } = true;
+        public double StatusbarHeight { get; set; } = 30;
+
+        public string StatusbarColor { get; set; } = "theme";
+        public string StatusbarTextColor { get; set; } = "theme";
+        public string ConsoleLogColor { get; set; } = "theme";
+        public string ConsoleLogTextColor { get; set; } = "theme";
+        /// <summary>
+        /// Starts as an empty dictionary, not null.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<string, string> ButtonColors { get; set; } = new();
+        public string BackgroundImage { get; set; } = "";
+        public string BackgroundImageFolder { get; set; } = "";
+        public string BackgroundImageSource { get; set; } = "image";
+        /// <summary>
+        /// The three numeric background settings default to 0.
+        /// </summary>
+        public double BackgroundImageStrength { get; set; }
+        public double BackgroundImageBlur { get; set; }
+        public double BackgroundImageTint { get; set; }
+        public string BookmarkTextColor { get; set; } = "theme";
+        /// <summary>
+        /// Off by default, while ShowStatusbar defaults to on.
+        /// </summary>
+        public bool ShowConsoleLog { get; set; }
+    }
+}
