@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MpcHcVideoEditor
+{
+    public partial class App : Application
+    {
+    }
+}
