@@ -4,12 +4,12 @@
  */
 using MpcHcVideoEditor.Models;
 
-namespace MpcHcVideoEditor.Dialogs
+namespace MpcHcVideoEditor.Services
 {
     /// <summary>
     /// Extra settings, each starting at the value a fresh install gets.
     /// </summary>
-    public sealed class AdvancedExtras
+    public sealed class AppSettings
     {
         /// <summary>
         /// Defaults to false.
