@@ -56,8 +56,8 @@ namespace MpcHcVideoEditor.Dialogs
                 OkButton.IsEnabled = false;
                 return;
             }
-            // The parser's own error message is discarded; only Valid or Invalid is shown.
-            if (TimeInput.TryParse(InputBox.Text, _context, out var parsed, out _))
+            // Invalid text shows the parser's own message, so the user sees why it is refused.
+            if (TimeInput.TryParse(InputBox.Text, _context, out var parsed, out var error))
             {
                 Parsed = parsed;
                 OkButton.IsEnabled = true;
@@ -70,7 +70,7 @@ namespace MpcHcVideoEditor.Dialogs
             {
                 OkButton.IsEnabled = false;
                 ReadingText.Foreground = (System.Windows.Media.Brush)FindResource("StatusError");
-                ReadingText.Text = "Invalid";
+                ReadingText.Text = error;
             }
         }
 

@@ -241,15 +241,17 @@ public static class CutListFormats
     }
 
     /// <summary>
-    /// The inverse of Timecode. It returns 0 unless there are exactly four fields, and a
-    /// non-numeric field counts as 0. For example, 00:01:05:13 at 25 fps gives 65.52.
+    /// The inverse of Timecode: back to a frame count with the same whole frames per hour, minute
+    /// and second, so 29.97 fps reads back what it wrote. It returns 0 unless there are exactly four
+    /// fields, and a non-numeric field counts as 0. For example, 00:01:05:13 at 25 fps gives 65.52.
     /// </summary>
     private static double FromTimecode(string tc, double fps)
     {
         double Number(string p) => double.TryParse(p, NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : 0;
         var parts = tc.Split(':', ';');
         if (parts.Length != 4) return 0;
-        return Number(parts[0]) * 3600 + Number(parts[1]) * 60 + Number(parts[2]) + Number(parts[3]) / fps;
+        return (Number(parts[0]) * Math.Round(fps * 3600) + Number(parts[1]) * Math.Round(fps * 60)
+                + Number(parts[2]) * Math.Round(fps) + Number(parts[3])) / fps;
     }
 
     private static string YouTubeTime(double seconds)
