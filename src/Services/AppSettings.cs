@@ -80,5 +80,9 @@ namespace MpcHcVideoEditor.Services
         /// Off by default, while ShowStatusbar defaults to on.
         /// </summary>
         public bool ShowConsoleLog { get; set; }
+        /// <summary>
+        /// The processing order reads each clip with its bookmark's label, not only its number.
+        /// </summary>
+        public bool ProcessingOrderNames { get; set; } = true;
     }
 }
