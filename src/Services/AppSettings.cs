@@ -80,5 +80,17 @@ namespace MpcHcVideoEditor.Services
         /// Off by default, while ShowStatusbar defaults to on.
         /// </summary>
         public bool ShowConsoleLog { get; set; }
+        /// <summary>
+        /// The player executable a video is opened with; its usual install path at first.
+        /// </summary>
+        public string PlayerPath { get; set; } = @"C:\Program Files\MPC-HC\mpc-hc64.exe";
+        /// <summary>
+        /// The player's web-interface port; 0, the default, reads it from the player's own settings.
+        /// </summary>
+        public int WebInterfacePort { get; set; }
+        /// <summary>
+        /// The folder holding ffmpeg and ffprobe; empty, the default, finds them on PATH.
+        /// </summary>
+        public string FFmpegFolder { get; set; } = "";
     }
 }
