@@ -5,6 +5,7 @@
  * are swapped through the one size box whenever the kind changes.
  */
 using System.Globalization;
+using System.IO;
 using System.Windows;
 using System.Windows.Input;
 
