@@ -1,5 +1,6 @@
 /*
- * Edits the silence threshold, shortest silence and padding as one SilenceSettings value. The
+ * Edits the silence threshold, shortest silence and padding as one SilenceSettings value (its own
+ * file, so the service that makes the cut can use it without the window). The
  * constructor fills the three boxes from the initial settings. OK parses each box, checks its
  * range and then how padding relates to the shortest silence. Only after all of these pass does it
  * replace Settings and close, so a cancelled dialog leaves Settings equal to the initial value.
@@ -9,22 +10,6 @@ using System.Globalization;
 using System.Windows;
 
 namespace MpcHcVideoEditor.Dialogs;
-
-/// <summary>
-/// The three figures the cut is made on. They go here rather than into a loose tuple so
-/// figures passed in the wrong order do not compile.
-/// </summary>
-public readonly record struct SilenceSettings(
-    double ThresholdDb,
-    double MinSilenceSeconds,
-    double PaddingSeconds)
-{
-    /// <summary>
-    /// -30 dB, half a second and 0.15 s; these pass every check in Ok_Click, since twice 0.15 is
-    /// 0.3, below 0.5.
-    /// </summary>
-    public static SilenceSettings Default => new(-30, 0.5, 0.15);
-}
 
 /// <summary>
 /// The three figures the silences cut is made on: how quiet counts as silence, the
