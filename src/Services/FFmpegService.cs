@@ -2,9 +2,9 @@
  * Runs the real ffprobe and ffmpeg, found in the folder a setting names or else on PATH, for the
  * facts the app reads from a file (duration, frame rate, a small grey thumbnail) and for the
  * operations on a video. Long runs report through Progress with FFmpegProgressEventArgs, counting
- * milliseconds of output written against the expected length. It also holds the watermark types
- * that the dialog fills: a position enum and a positional record carrying either a text or an
- * image path.
+ * milliseconds of output written against the expected length, and OutputPath names their output
+ * as the conflict choice says. It also holds the watermark types that the dialog fills: a
+ * position enum and a positional record carrying either a text or an image path.
  */
 using System.Diagnostics;
 using System.Globalization;
