@@ -92,5 +92,9 @@ namespace MpcHcVideoEditor.Services
         /// The folder holding ffmpeg and ffprobe; empty, the default, finds them on PATH.
         /// </summary>
         public string FFmpegFolder { get; set; } = "";
+        /// <summary>
+        /// The processing order reads each clip with its bookmark's label, not only its number.
+        /// </summary>
+        public bool ProcessingOrderNames { get; set; } = true;
     }
 }
