@@ -81,6 +81,18 @@ namespace MpcHcVideoEditor.Services
         /// </summary>
         public bool ShowConsoleLog { get; set; }
         /// <summary>
+        /// The player executable a video is opened with; its usual install path at first.
+        /// </summary>
+        public string PlayerPath { get; set; } = @"C:\Program Files\MPC-HC\mpc-hc64.exe";
+        /// <summary>
+        /// The player's web-interface port; 0, the default, reads it from the player's own settings.
+        /// </summary>
+        public int WebInterfacePort { get; set; }
+        /// <summary>
+        /// The folder holding ffmpeg and ffprobe; empty, the default, finds them on PATH.
+        /// </summary>
+        public string FFmpegFolder { get; set; } = "";
+        /// <summary>
         /// The processing order reads each clip with its bookmark's label, not only its number.
         /// </summary>
         public bool ProcessingOrderNames { get; set; } = true;
