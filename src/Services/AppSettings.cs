@@ -80,5 +80,10 @@ namespace MpcHcVideoEditor.Services
         /// Off by default, while ShowStatusbar defaults to on.
         /// </summary>
         public bool ShowConsoleLog { get; set; }
+        /// <summary>
+        /// Where the update check reads the latest release. Starts at the stand-in release server
+        /// (stubs/release_server.py) on this machine until the real releases address is known.
+        /// </summary>
+        public string ReleasesUrl { get; set; } = "http://127.0.0.1:8790/releases/latest";
     }
 }
