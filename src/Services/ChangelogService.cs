@@ -100,7 +100,7 @@ public static class ChangelogService
         // Multiline lets ^ and $ match at each line, which the earlier CRLF replacement allows.
         // "## 1.4.0" gives version "1.4.0" and no date. "## 1.4.0 beta" fails the $ anchor, so its
         // lines join the notes of the entry above. "### x" never matches.
-        var heading = new Regex(@"^##\s+(?<version>\S+)(?:\s+[—-]\s+(?<date>.+))?$",
+        var heading = new Regex(@"^##[ \t]+(?<version>\S+)(?:[ \t]+[—-][ \t]+(?<date>.+))?$",
                                 RegexOptions.Multiline);
 
         var matches = heading.Matches(text);
