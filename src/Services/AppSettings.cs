@@ -96,5 +96,10 @@ namespace MpcHcVideoEditor.Services
         /// The processing order reads each clip with its bookmark's label, not only its number.
         /// </summary>
         public bool ProcessingOrderNames { get; set; } = true;
+        /// <summary>
+        /// Where the update check reads the latest release. Starts at the stand-in release server
+        /// (stubs/release_server.py) on this machine until the real releases address is known.
+        /// </summary>
+        public string ReleasesUrl { get; set; } = "http://127.0.0.1:8790/releases/latest";
     }
 }
