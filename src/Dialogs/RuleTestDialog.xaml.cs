@@ -5,6 +5,7 @@
  * dialog closes.
  */
 using System.Collections.ObjectModel;
+using System.IO;
 using MpcHcVideoEditor.Services;
 
 namespace MpcHcVideoEditor.Dialogs;
@@ -52,7 +53,11 @@ public partial class RuleTestDialog
         {
             Words = vocabulary.Words,
             Blacklist = vocabulary.Blacklist,
-            Rules = vocabulary.Rules.Where(r => r != rule).ToList()
+            Rules = vocabulary.Rules.Where(r => r != rule).ToList(),
+            MatchMode = vocabulary.MatchMode,
+            UseRegex = vocabulary.UseRegex,
+            BlacklistMatchMode = vocabulary.BlacklistMatchMode,
+            BlacklistUseRegex = vocabulary.BlacklistUseRegex
         };
 
         // Groups keep first-seen folder order, and names within a group are sorted

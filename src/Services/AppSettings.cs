@@ -80,5 +80,16 @@ namespace MpcHcVideoEditor.Services
         /// Off by default, while ShowStatusbar defaults to on.
         /// </summary>
         public bool ShowConsoleLog { get; set; }
+
+        // --- bulk rename: the words dialog's blacklist and rules, and whether a scan uses them ---
+
+        /// <summary>No blacklisted words, no rules, precise non-regex matching, rules off.</summary>
+        public System.Collections.Generic.List<string> RenameBlacklist { get; set; } = new();
+        public WordMatchMode RenameWordMatchMode { get; set; } = WordMatchMode.Precise;
+        public bool RenameWordsAreRegex { get; set; }
+        public WordMatchMode RenameBlacklistMatchMode { get; set; } = WordMatchMode.Precise;
+        public bool RenameBlacklistIsRegex { get; set; }
+        public System.Collections.Generic.List<RenameRule> RenameRules { get; set; } = new();
+        public bool RenameUseCustomRules { get; set; }
     }
 }
