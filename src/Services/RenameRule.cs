@@ -4,6 +4,8 @@
  * the order words are written in, or the casing of the result. A condition's words are read left
  * to right: "jpn or eng and jap" is (jpn or eng) and jap. A line that is not filled in is skipped.
  */
+using System.Text.Json.Serialization;
+
 namespace MpcHcVideoEditor.Services;
 
 public sealed class RenameRule
@@ -17,10 +19,12 @@ public sealed class RenameRule
         Lines.Where(l => l.Used.Count > 0 || RuleActions.Wordless(l.Action));
 
     /// <summary>A rule is usable once it has a complete condition and a complete change.</summary>
+    [JsonIgnore]
     public bool IsUsable =>
         Complete.Any(l => RuleActions.IsCondition(l.Action)) && Complete.Any(l => RuleActions.IsDoing(l.Action));
 
     /// <summary>The rule in one line of text, as the test window shows it.</summary>
+    [JsonIgnore]
     public string Description
     {
         get
@@ -36,10 +40,12 @@ public sealed class RenameRule
     }
 
     /// <summary>The words a "the order is" line puts first, or null when the rule has none.</summary>
+    [JsonIgnore]
     public IReadOnlyList<string>? Order =>
         Complete.FirstOrDefault(l => RuleActions.Is(l.Action, "the order is"))?.Used;
 
     /// <summary>The first "convert to …" action, or null when the rule asks for no casing.</summary>
+    [JsonIgnore]
     public string? Casing =>
         Complete.FirstOrDefault(l => l.Action.Trim().StartsWith("convert to", StringComparison.OrdinalIgnoreCase))?.Action;
 
