@@ -499,8 +499,8 @@ public sealed class DuplicateScanner
             // Folders carry no size or time, so each member is recorded with 0 bytes and 0 seconds
             // and the group scores 100.
             groups.Add(new DuplicateGroup(DuplicateKind.SameName,
-                pair.Value.Select(p => new DuplicateFile(p, 0, 0, IsFolder: true)).ToList(),
-                Similarity: 100));
+                pair.Value.Select(p => new DuplicateFile(p, 0, 0, isFolder: true)).ToList(),
+                confidence: 100));
         }
         return groups;
     }

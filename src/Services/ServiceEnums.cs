@@ -1,6 +1,7 @@
 /*
- * Option sets for the services. Each is a plain enum without explicit values, so members count
- * from zero in declared order, and reordering them changes their numeric values.
+ * Option sets for the services. Each is a plain enum without explicit values (but for the alias
+ * FileCategory.Video), so members count from zero in declared order, and reordering them changes
+ * their numeric values.
  */
 namespace MpcHcVideoEditor.Services;
 
@@ -39,7 +40,9 @@ public enum DuplicateKind
     Identical,
     NearIdentical,
     SameFootage,
-    SameName
+    SameName,
+    IdenticalContent,
+    SameSize
 }
 
 public enum EncodingQuality
@@ -58,7 +61,9 @@ public enum FileCategory
     Applications,
     Executables,
     Archives,
-    Other
+    Other,
+    /// <summary>Another name for Videos.</summary>
+    Video = Videos
 }
 
 /// <summary>
