@@ -112,5 +112,6 @@ namespace MpcHcVideoEditor.Services
         public bool RenameBlacklistIsRegex { get; set; }
         public System.Collections.Generic.List<RenameRule> RenameRules { get; set; } = new();
         public bool RenameUseCustomRules { get; set; }
+        public ImageConversionService.RotateBy RotateImagesBy { get; set; } = ImageConversionService.RotateBy.Right;
     }
 }

@@ -38,7 +38,8 @@ public static class ImageConversionService
                     canvas.Translate(turned.Width / 2f, turned.Height / 2f);
                     canvas.RotateDegrees(by == RotateBy.Left ? -90 : by == RotateBy.Right ? 90 : 180);
                     canvas.Translate(-source.Width / 2f, -source.Height / 2f);
-                    canvas.DrawBitmap(source, 0, 0);
+                    using var image = SKImage.FromBitmap(source);
+                    canvas.DrawImage(image, 0, 0, SKSamplingOptions.Default);
                 }
                 using var encoded = turned.Encode(format, 95)
                     ?? throw new InvalidDataException($"{Path.GetFileName(path)} cannot be written back as {format}.");
