@@ -4,7 +4,9 @@
  * entries); the menu, the toolbar and the bindings all run the same handler by that id. Commands
  * whose action has no code in the app get no menu entry.
  */
+using System.Collections.ObjectModel;
 using System.IO;
+using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -20,7 +22,18 @@ namespace MpcHcVideoEditor
     {
         private readonly SettingsService _settings;
         private readonly ConsoleLog _log = new();
-        private readonly Dictionary<string, Action> _commands;
+        private readonly Dictionary<string, Func<Task>> _commands;
+        private readonly FFmpegService _ffmpeg;
+        private MpcHcService _mpc;
+
+        /// <summary>The opened video, its length and frame rate; the bookmarks are cut ranges on it.</summary>
+        private string? _video;
+        private double _duration, _fps = 25;
+        private readonly ObservableCollection<Bookmark> _bookmarks = new();
+        private IReadOnlyList<Bookmark>? _order;
+        private readonly Stack<(string What, List<Bookmark> Rows)> _undo = new(), _redo = new();
+        private FFmpegService.WatermarkSpec? _watermark;
+        private SilenceSettings _silences = SilenceSettings.Default;
 
         private AppSettings Settings => _settings.Current;
 
@@ -28,13 +41,64 @@ namespace MpcHcVideoEditor
         {
             InitializeComponent();
             _settings = settings;
+            _ffmpeg = new FFmpegService(Settings.FFmpegFolder);
+            _mpc = new MpcHcService(Settings.PlayerPath, Settings.WebInterfacePort);
+            _ffmpeg.Progress += (_, e) => Dispatcher.Invoke(() => StatusText.Text = $"{e.Message}  {e.File}  {e.Percent:0}%");
             ConsolePanel.ItemsSource = _log.Lines;
             _log.Added += () => ConsolePanel.ScrollIntoView(_log.Lines[^1]);
-            _commands = new Dictionary<string, Action>
+            BookmarkList.ItemsSource = _bookmarks;
+            BookmarkList.MouseDoubleClick += async (_, _) =>
             {
+                if (BookmarkList.SelectedItem is Bookmark b) await _mpc.SeekAsync(b.StartSeconds);
+            };
+            BookmarkList.ContextMenuOpening += (_, _) => BookmarkList.ContextMenu = HistoryMenu();
+            _commands = new Dictionary<string, Func<Task>>
+            {
+                ["QuickSaveLast"] = QuickSaveLast,
+                ["TogglePause"] = () => _mpc.PlayPauseAsync(),
+                ["SelectAll"] = Sync(() => BookmarkList.SelectAll()),
+                ["SelectNone"] = Sync(() => BookmarkList.UnselectAll()),
+                ["ToggleSelectAll"] = Sync(() =>
+                {
+                    if (BookmarkList.SelectedItems.Count == _bookmarks.Count) BookmarkList.UnselectAll();
+                    else BookmarkList.SelectAll();
+                }),
+                ["DeleteSelected"] = Sync(() =>
+                {
+                    var gone = Selected();
+                    Edit("Delete " + gone.Count, rows => rows.RemoveAll(gone.Contains));
+                }),
+                ["UndoEdit"] = Sync(() => Step(-1)),
+                ["RedoEdit"] = Sync(() => Step(1)),
+                ["SaveBookmarks"] = Sync(SaveBookmarks),
+                ["EnterTimeManual"] = EnterTimeManual,
+                ["ExportCutList"] = Sync(ExportCutList),
+                ["ImportCutList"] = Sync(() => ReadCutList(false)),
+                ["OpenBookmarkFile"] = Sync(() => ReadCutList(true)),
+                ["OpenFile"] = OpenFile,
+                ["MergeSelected"] = Merge,
+                ["ConvertFiles"] = Convert,
+                ["StripAudio"] = StripAudio,
+                ["RemoveSilences"] = RemoveSilences,
+                ["ExportAnimation"] = ExportAnimation,
+                ["AddWatermark"] = AddWatermark,
+                ["FindDuplicates"] = Sync(FindDuplicates),
+                ["BulkRename"] = Sync(() =>
+                {
+                    if (PickFolder() is { } folder) new BulkRenameDialog(_settings, folder) { Owner = this }.ShowDialog();
+                }),
+                ["OrganizeFiles"] = Sync(OrganizeFiles),
+                ["SortImages"] = SortImages,
+                ["ProcessingOrder"] = Sync(ProcessingOrder),
+                ["Diagnostics"] = Sync(() => new DiagnosticsDialog(_mpc, _ffmpeg, _video ?? "") { Owner = this }.ShowDialog()),
+                ["Changelog"] = Sync(() => new ChangelogDialog(Settings.ReleasesUrl) { Owner = this }.ShowDialog()),
+                ["CheckUpdates"] = async () => MessageBox.Show(this,
+                    ChangelogDialog.Describe(await UpdateCheckService.CheckAsync(Settings.ReleasesUrl)), "Check for updates"),
             };
             BuildMenu();
         }
+
+        private static Func<Task> Sync(Action action) => () => { action(); return Task.CompletedTask; };
 
         /// <summary>The menu in the catalogue's groups, then the entries the catalogue has no id for.</summary>
         private void BuildMenu()
@@ -46,6 +110,13 @@ namespace MpcHcVideoEditor
                 foreach (var action in group) top.Items.Add(Item(action.Name, action.Id));
                 MainMenu.Items.Add(top);
             }
+            var bookmarks = MainMenu.Items.OfType<MenuItem>().First(m => (string)m.Header == "Bookmarks");
+            bookmarks.Items.Add(Item("Processing order", "ProcessingOrder"));
+            var help = new MenuItem { Header = "Help" };
+            help.Items.Add(Item("Diagnostics", "Diagnostics"));
+            help.Items.Add(Item("What's new", "Changelog"));
+            help.Items.Add(Item("Check for updates", "CheckUpdates"));
+            MainMenu.Items.Add(help);
         }
 
         private MenuItem Item(string header, string id)
@@ -56,10 +127,10 @@ namespace MpcHcVideoEditor
         }
 
         /// <summary>Runs a command by id; a failure lands in the console instead of closing the app.</summary>
-        public void Run(string id)
+        public async void Run(string id)
         {
             if (!_commands.TryGetValue(id, out var command)) return;
-            try { command(); }
+            try { await command(); }
             catch (Exception ex) { Say($"{BindableActions.ById(id)?.Name ?? id} failed: {ex.Message}", StatusLevel.Failed); }
         }
 
@@ -69,6 +140,291 @@ namespace MpcHcVideoEditor
             _log.Add(text, level);
             StatusText.Text = text;
             if (toast) Toast.Show(this, text);
+        }
+
+        // --- bookmarks ---------------------------------------------------------------------------
+
+        private List<Bookmark> Selected() => BookmarkList.SelectedItems.Cast<Bookmark>().ToList();
+
+        /// <summary>Changes the list as one undoable step, then numbers the rows from 1 again.</summary>
+        private void Edit(string what, Action<List<Bookmark>> change)
+        {
+            var rows = _bookmarks.ToList();
+            _undo.Push((what, rows.ToList()));
+            _redo.Clear();
+            change(rows);
+            Show(rows);
+        }
+
+        private void Show(List<Bookmark> rows)
+        {
+            _bookmarks.Clear();
+            for (int i = 0; i < rows.Count; i++) _bookmarks.Add(rows[i] with { Index = i + 1 });
+        }
+
+        /// <summary>Steps back (negative) or forward through the changes, one at a time.</summary>
+        private void Step(int offset)
+        {
+            for (int i = 0; i < Math.Abs(offset); i++)
+            {
+                var (from, to) = offset < 0 ? (_undo, _redo) : (_redo, _undo);
+                if (from.Count == 0) return;
+                var (what, rows) = from.Pop();
+                to.Push((what, _bookmarks.ToList()));
+                Show(rows);
+            }
+        }
+
+        /// <summary>The undo and redo steps as a list; a click jumps to before or after that step.</summary>
+        private ContextMenu HistoryMenu()
+        {
+            var menu = new ContextMenu();
+            var entries = _redo.Select((s, i) => new HistoryEntry(s.What, i + 1)).Reverse()
+                .Concat(_undo.Select((s, i) => new HistoryEntry(s.What, -(i + 1))));
+            foreach (var entry in entries)
+                menu.Items.Add(new MenuItem
+                {
+                    Header = entry.Display, ToolTip = entry.Hint,
+                    Command = new RelayCommand(() => Step(entry.Offset)),
+                });
+            return menu;
+        }
+
+        /// <summary>A first press opens a mark at the playhead, the next press ends it there.</summary>
+        private async Task QuickSaveLast()
+        {
+            var (position, duration, precise) = await _mpc.GetFreshPositionAsync();
+            if (duration > 0) _duration = duration;
+            Mark(position, null);
+            Say($"Bookmark at {Bookmark.FormatTime(position)}" + (precise ? "" : " (to the second)"));
+        }
+
+        /// <summary>Adds a range, or opens a mark, or ends the open mark with a point.</summary>
+        private void Mark(double start, double? end)
+        {
+            if (end is null && _bookmarks.LastOrDefault() is { IsValid: false } open)
+                Edit("End mark", rows => rows[^1] = open with { EndSeconds = start });
+            else
+                Edit("Add bookmark", rows => rows.Add(new Bookmark(0, start, end ?? start)));
+        }
+
+        /// <summary>Asks for a time or range until it reads as one that fits the list.</summary>
+        private async Task EnterTimeManual()
+        {
+            double? now = null;
+            try { now = (await _mpc.GetFreshPositionAsync()).Position; } catch (HttpRequestException) { }
+            string seed = "", error = "";
+            while (true)
+            {
+                var open = _bookmarks.LastOrDefault() is { IsValid: false } o ? o : null;
+                var after = _bookmarks.Count > 0 ? _bookmarks.Max(b => Math.Max(b.StartSeconds, b.EndSeconds)) : (double?)null;
+                var dialog = new EnterTimeDialog(seed, error, new TimeInput.Context(_duration, after, now)) { Owner = this };
+                if (dialog.ShowDialog() is not true) return;
+                var parsed = dialog.Parsed;
+                seed = dialog.Value;
+                if (!parsed.IsRange && open is not null && parsed.Start <= open.StartSeconds)
+                    error = $"The end must come after the open mark at {Bookmark.FormatTime(open.StartSeconds)}.";
+                else { Mark(parsed.Start, parsed.End); return; }
+            }
+        }
+
+        private string BookmarksFile => Path.ChangeExtension(_video!, ".csv");
+
+        private void SaveBookmarks()
+        {
+            if (NeedVideo()) return;
+            File.WriteAllText(BookmarksFile, CutListFormats.WriteCsv(_bookmarks));
+            _log.AddFile("Bookmarks saved", BookmarksFile);
+        }
+
+        /// <summary>Writes the bookmarks, in the processing order when one is set, as CSV, YouTube chapters or EDL.</summary>
+        private void ExportCutList()
+        {
+            var cuts = _order ?? _bookmarks.ToList();
+            var dialog = new SaveFileDialog
+            {
+                Filter = "CSV|*.csv|YouTube chapters|*.txt|EDL|*.edl",
+                FileName = Path.GetFileNameWithoutExtension(_video ?? "bookmarks"),
+            };
+            if (dialog.ShowDialog(this) is not true) return;
+            if (dialog.FilterIndex == 2)
+                foreach (var problem in CutListFormats.YouTubeProblems(cuts)) Say(problem, StatusLevel.Failed);
+            File.WriteAllText(dialog.FileName, dialog.FilterIndex switch
+            {
+                2 => CutListFormats.WriteYouTube(cuts),
+                3 => CutListFormats.WriteEdl(cuts, _fps, Path.GetFileNameWithoutExtension(_video ?? dialog.FileName)),
+                _ => CutListFormats.WriteCsv(cuts),
+            });
+            _log.AddFile("Bookmarks exported", dialog.FileName);
+        }
+
+        /// <summary>Reads a CSV, YouTube or EDL list: in place of the bookmarks, or added to them.</summary>
+        private void ReadCutList(bool replace)
+        {
+            var dialog = new OpenFileDialog { Filter = "Bookmarks|*.csv;*.txt;*.edl|All files|*.*" };
+            if (dialog.ShowDialog(this) is not true) return;
+            var read = CutListFormats.Read(File.ReadAllText(dialog.FileName), _fps, _duration)
+                .Select(e => new Bookmark(0, e.Start, e.End, e.Label)).ToList();
+            Edit(replace ? "Open bookmarks" : "Import bookmarks", rows =>
+            {
+                if (replace) rows.Clear();
+                rows.AddRange(read);
+            });
+            Say($"{read.Count} bookmark(s) read from {Path.GetFileName(dialog.FileName)}");
+        }
+
+        private void ProcessingOrder()
+        {
+            var dialog = new ProcessingOrderDialog(_bookmarks.ToList(), _order, Settings.ProcessingOrderNames) { Owner = this };
+            if (dialog.ShowDialog() is true) _order = dialog.Order;
+        }
+
+        // --- the video and the operations ----------------------------------------------------------
+
+        private async Task OpenFile()
+        {
+            var dialog = new OpenFileDialog { Filter = "Videos|" + string.Join(";", VideoFormats.All.Select(f => "*" + f.Extension)) + "|All files|*.*" };
+            if (dialog.ShowDialog(this) is not true) return;
+            _video = dialog.FileName;
+            _mpc.LaunchVideo(_video);
+            _duration = await _ffmpeg.GetDurationAsync(_video);
+            _fps = (await _ffmpeg.GetFrameRateRationalAsync(_video)).Rate;
+            _undo.Clear();
+            _redo.Clear();
+            _order = null;
+            Show(File.Exists(BookmarksFile)
+                ? CutListFormats.Read(File.ReadAllText(BookmarksFile), _fps, _duration).Select(e => new Bookmark(0, e.Start, e.End, e.Label)).ToList()
+                : []);
+            Title = "Video editor - " + Path.GetFileName(_video);
+            Say($"Opened {Path.GetFileName(_video)} ({Bookmark.FormatTime(_duration)})");
+        }
+
+        private bool NeedVideo()
+        {
+            if (_video is null) Say("Open a video first.", StatusLevel.Failed);
+            return _video is null;
+        }
+
+        /// <summary>Beside the input, "name (what).ext", numbered when that name is taken.</summary>
+        private static string Beside(string input, string what, string extension) =>
+            FFmpegService.OutputPath(Path.Combine(Path.GetDirectoryName(input) ?? "",
+                $"{Path.GetFileNameWithoutExtension(input)} ({what}){extension}"), ConflictResult.Increment)!;
+
+        private string[] PickFiles(string filter)
+        {
+            var dialog = new OpenFileDialog { Multiselect = true, Filter = filter };
+            return dialog.ShowDialog(this) is true ? dialog.FileNames : [];
+        }
+
+        private const string VideoFilter = "Videos|*.mp4;*.mkv;*.mov;*.avi;*.wmv;*.mpg;*.mpeg;*.webm|All files|*.*";
+
+        private async Task AddWatermark()
+        {
+            if (NeedVideo()) return;
+            var dialog = new WatermarkDialog(_watermark) { Owner = this };
+            if (dialog.ShowDialog() is not true) return;
+            _watermark = dialog.Spec;
+            var output = Beside(_video!, "watermark", Path.GetExtension(_video!));
+            await _ffmpeg.WatermarkAsync(_video!, _watermark, output);
+            Done("Watermark added", output);
+        }
+
+        private async Task RemoveSilences()
+        {
+            if (NeedVideo()) return;
+            var dialog = new RemoveSilencesDialog(_silences) { Owner = this };
+            if (dialog.ShowDialog() is not true) return;
+            _silences = dialog.Settings;
+            var output = Beside(_video!, "no silences", Path.GetExtension(_video!));
+            await _ffmpeg.RemoveSilencesAsync(_video!, _silences, output);
+            Done("Silences removed", output);
+        }
+
+        private async Task StripAudio()
+        {
+            if (NeedVideo()) return;
+            var keepSound = MessageBox.Show(this, "Keep the sound as a file of its own too?", "Strip audio",
+                MessageBoxButton.YesNoCancel);
+            if (keepSound == MessageBoxResult.Cancel) return;
+            var outputs = keepSound == MessageBoxResult.Yes ? StripAudioOutputs.Both : StripAudioOutputs.SilentVideo;
+            string audio = Beside(_video!, "audio", ".m4a"), silent = Beside(_video!, "no audio", Path.GetExtension(_video!));
+            await _ffmpeg.StripAudioAsync(_video!, outputs, audio, silent);
+            if (outputs.HasFlag(StripAudioOutputs.Audio)) _log.AddFile("Audio saved", audio);
+            Done("Silent video saved", silent);
+        }
+
+        /// <summary>The first selected bookmark, or the whole video, as a looping GIF or WebP.</summary>
+        private async Task ExportAnimation()
+        {
+            if (NeedVideo()) return;
+            var answer = MessageBox.Show(this, "Export as WebP? (No exports a GIF.)", "Export animation", MessageBoxButton.YesNoCancel);
+            if (answer == MessageBoxResult.Cancel) return;
+            var choice = new AnimationChoice(answer == MessageBoxResult.Yes, 15, 480);
+            var range = Selected().FirstOrDefault(b => b.IsValid);
+            var output = Beside(_video!, "clip", choice.Extension);
+            await _ffmpeg.ExportAnimationAsync(_video!, range?.StartSeconds ?? 0, range?.EndSeconds ?? _duration, choice, output);
+            Done("Animation saved", output);
+        }
+
+        private async Task Convert()
+        {
+            var mp4 = VideoFormats.FromKey("mp4");
+            foreach (var file in PickFiles(VideoFilter))
+            {
+                var output = FFmpegService.OutputPath(Path.ChangeExtension(file, mp4.Extension), ConflictResult.Increment)!;
+                await _ffmpeg.ConvertAsync(file, mp4, VideoEncoder.Software, EncodingQuality.Balanced, output);
+                Done("Converted", output);
+            }
+        }
+
+        /// <summary>Joins the picked videos; the tip beside the cursor says how the order is picked.</summary>
+        private async Task Merge()
+        {
+            var files = PickFiles(VideoFilter);
+            if (files.Length < 2) return;
+            var output = Beside(files[0], "merged", ".mp4");
+            await _ffmpeg.MergeAsync(files, output);
+            Done($"{files.Length} videos merged", output);
+        }
+
+        // --- file tools, each on the folder the user picks -------------------------------------------
+
+        private void FindDuplicates()
+        {
+            var where = new DriveSelectDialog("Where should the search for duplicates look?") { Owner = this };
+            if (where.ShowDialog() is true)
+                new DuplicatesDialog(_ffmpeg, where.SelectedPath, _mpc) { Owner = this }.ShowDialog();
+        }
+
+        private void OrganizeFiles()
+        {
+            if (PickFolder() is not { } folder) return;
+            var dialog = new OrganizeFilesDialog(folder) { Owner = this };
+            if (dialog.ShowDialog() is not true || dialog.Plan is not { } plan) return;
+            var done = FileOrganizer.Apply(plan);
+            Report($"Organized {done.Moved} file(s)", done.Failures);
+        }
+
+        private async Task SortImages()
+        {
+            if (PickFolder() is not { } folder) return;
+            var plan = await Task.Run(() => SceneSorter.Plan(folder, false, SceneSorter.DefaultSensitivity, false));
+            var window = new SceneListWindow(plan) { Owner = this };
+            if (window.ShowDialog() is true && window.Result is { } result)
+                Report($"Sorted {result.Renamed} picture(s)", result.Failures);
+        }
+
+        private void Report(string what, IReadOnlyList<string> failures)
+        {
+            Say(what, failures.Count > 0 ? StatusLevel.Failed : StatusLevel.Ok, toast: true);
+            foreach (var failure in failures) _log.Add("        " + failure, StatusLevel.Failed);
+        }
+
+        private void Done(string what, string output)
+        {
+            _log.AddFile(what, output);
+            StatusText.Text = what;
+            Toast.Show(this, what);
         }
 
         private string? PickFolder(string? start = null)
