@@ -60,8 +60,6 @@ class Handler(BaseHTTPRequestHandler):
                     player["position"] = min(int(h) * 3600 + int(m) * 60 + float(s), player["duration"])
                     if player["since"] is not None:
                         player["since"] = time.monotonic()
-                elif command == "816":
-                    threading.Thread(target=self.server.shutdown).start()
                 body = "OK"
             elif url.path == "/browser.html" and "path" in query:
                 body = None
@@ -77,6 +75,8 @@ class Handler(BaseHTTPRequestHandler):
         self.send_header("Content-Length", str(len(data)))
         self.end_headers()
         self.wfile.write(data)
+        if url.path == "/command.html" and query.get("wm_command") == ["816"]:
+            threading.Thread(target=self.server.shutdown).start()
 
     def log_message(self, *args):
         pass
