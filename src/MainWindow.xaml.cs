@@ -15,6 +15,7 @@ using MpcHcVideoEditor.Dialogs;
 using MpcHcVideoEditor.Helpers;
 using MpcHcVideoEditor.Models;
 using MpcHcVideoEditor.Services;
+using MpcHcVideoEditor.Views;
 
 namespace MpcHcVideoEditor
 {
@@ -89,6 +90,8 @@ namespace MpcHcVideoEditor
                 }),
                 ["OrganizeFiles"] = Sync(OrganizeFiles),
                 ["SortImages"] = SortImages,
+                ["RotateImages"] = Sync(RotateImages),
+                ["StripMetadata"] = Sync(StripMetadata),
                 ["ProcessingOrder"] = Sync(ProcessingOrder),
                 ["Diagnostics"] = Sync(() => new DiagnosticsDialog(_mpc, _ffmpeg, _video ?? "") { Owner = this }.ShowDialog()),
                 ["Changelog"] = Sync(() => new ChangelogDialog(Settings.ReleasesUrl) { Owner = this }.ShowDialog()),
@@ -380,7 +383,9 @@ namespace MpcHcVideoEditor
         /// <summary>Joins the picked videos; the tip beside the cursor says how the order is picked.</summary>
         private async Task Merge()
         {
-            var files = PickFiles(VideoFilter);
+            var tip = SelectionOrderTip.Open();
+            string[] files;
+            try { files = PickFiles(VideoFilter); } finally { tip.Close(); }
             if (files.Length < 2) return;
             var output = Beside(files[0], "merged", ".mp4");
             await _ffmpeg.MergeAsync(files, output);
@@ -412,6 +417,28 @@ namespace MpcHcVideoEditor
             var window = new SceneListWindow(plan) { Owner = this };
             if (window.ShowDialog() is true && window.Result is { } result)
                 Report($"Sorted {result.Renamed} picture(s)", result.Failures);
+        }
+
+        private const string ImageFilter = "Pictures|*.jpg;*.jpeg;*.png;*.webp";
+
+        private void RotateImages()
+        {
+            var files = PickFiles(ImageFilter);
+            if (files.Length == 0) return;
+            var dialog = new RotateImagesDialog(Settings.RotateImagesBy, Settings.SaveToFolder, Path.GetDirectoryName(files[0]) ?? "") { Owner = this };
+            if (dialog.ShowDialog() is not true) return;
+            Settings.RotateImagesBy = dialog.By;
+            Settings.SaveToFolder = dialog.OutputDirectory;
+            _settings.Save();
+            Say($"Rotated {ImageConversionService.Rotate(files, dialog.By, dialog.OutputDirectory)} picture(s)", toast: true);
+        }
+
+        /// <summary>Each picked picture is cleaned into a numbered copy beside it.</summary>
+        private void StripMetadata()
+        {
+            var removed = PickFiles(ImageFilter).Sum(file =>
+                MetadataStripper.StripImage(file, FFmpegService.OutputPath(file, ConflictResult.Increment)!));
+            Say($"{removed} metadata block(s) removed", toast: true);
         }
 
         private void Report(string what, IReadOnlyList<string> failures)
