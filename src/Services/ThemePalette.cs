@@ -19,11 +19,14 @@ public sealed class ThemePalette
     public string Accent { get; init; } = "";
     public string AccentBright { get; init; } = "";
     public string OnAccent { get; init; } = "";
+    public string OnPrimaryButton { get; init; } = "";
     public string PrimaryButton { get; init; } = "";
     public string PrimaryButtonBorder { get; init; } = "";
     public string StatusOk { get; init; } = "";
     public string StatusWarn { get; init; } = "";
     public string StatusError { get; init; } = "";
+    public string ValueGreen { get; init; } = "";
+    public string ValueYellow { get; init; } = "";
     public string ToastBackground { get; init; } = "";
     public string TimelineTrack { get; init; } = "";
     public string TimelinePosition { get; init; } = "";
@@ -41,8 +44,8 @@ public sealed class ThemePalette
         TextPrimary = "#1E1C1A", TextSecondary = "#4A4641", TextMuted = "#8A847C", TextBody = "#2C2926",
         BorderBrush = "#C9C3BA", PanelBackground = "#F4F1EC", ControlBackground = "#E8E4DD",
         ControlHover = "#DCD6CD", InsetBackground = "#FFFFFF", Accent = "#2F6FB3", AccentBright = "#3C86D6",
-        OnAccent = "#FFFFFF", PrimaryButton = "#2F6FB3", PrimaryButtonBorder = "#245A93",
-        StatusOk = "#2E7D32", StatusWarn = "#B26A00", StatusError = "#C62828", ToastBackground = "#FFFDF8",
+        OnAccent = "#FFFFFF", OnPrimaryButton = "#FFFFFF", PrimaryButton = "#2F6FB3", PrimaryButtonBorder = "#245A93",
+        StatusOk = "#2E7D32", StatusWarn = "#B26A00", StatusError = "#C62828", ValueGreen = "#2E7D32", ValueYellow = "#9A6B00", ToastBackground = "#FFFDF8",
         TimelineTrack = "#D9D3CA", TimelinePosition = "#2F6FB3",
         OperationVideo = "#3A6EA5", OperationAudio = "#2E8B57", OperationImage = "#B5651D", OperationOther = "#E8E4DD",
     };
@@ -53,8 +56,8 @@ public sealed class ThemePalette
         TextPrimary = "#ECE8E2", TextSecondary = "#BDB7AE", TextMuted = "#857F77", TextBody = "#DAD5CE",
         BorderBrush = "#4A4642", PanelBackground = "#262422", ControlBackground = "#34312E",
         ControlHover = "#403C38", InsetBackground = "#1C1B19", Accent = "#5B9BE0", AccentBright = "#7DB2EC",
-        OnAccent = "#101010", PrimaryButton = "#3C7CC4", PrimaryButtonBorder = "#5B9BE0",
-        StatusOk = "#66BB6A", StatusWarn = "#FFB74D", StatusError = "#EF5350", ToastBackground = "#302D2A",
+        OnAccent = "#101010", OnPrimaryButton = "#FFFFFF", PrimaryButton = "#3C7CC4", PrimaryButtonBorder = "#5B9BE0",
+        StatusOk = "#66BB6A", StatusWarn = "#FFB74D", StatusError = "#EF5350", ValueGreen = "#81C784", ValueYellow = "#FFD54F", ToastBackground = "#302D2A",
         TimelineTrack = "#3A3733", TimelinePosition = "#5B9BE0",
         OperationVideo = "#4C82BD", OperationAudio = "#3FA36B", OperationImage = "#C9792F", OperationOther = "#34312E",
     };
