@@ -10,6 +10,12 @@ using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Effects;
+using System.Windows.Media.Imaging;
+using Rectangle = System.Windows.Shapes.Rectangle;
+using System.Windows.Threading;
 using Microsoft.Win32;
 using MpcHcVideoEditor.Dialogs;
 using MpcHcVideoEditor.Helpers;
@@ -29,7 +35,7 @@ namespace MpcHcVideoEditor
 
         /// <summary>The opened video, its length and frame rate; the bookmarks are cut ranges on it.</summary>
         private string? _video;
-        private double _duration, _fps = 25;
+        private double _duration, _fps = 25, _position;
         private readonly ObservableCollection<Bookmark> _bookmarks = new();
         private IReadOnlyList<Bookmark>? _order;
         private readonly Stack<(string What, List<Bookmark> Rows)> _undo = new(), _redo = new();
@@ -94,11 +100,31 @@ namespace MpcHcVideoEditor
                 ["StripMetadata"] = Sync(StripMetadata),
                 ["ProcessingOrder"] = Sync(ProcessingOrder),
                 ["Diagnostics"] = Sync(() => new DiagnosticsDialog(_mpc, _ffmpeg, _video ?? "") { Owner = this }.ShowDialog()),
+                ["ToggleSeekbar"] = Sync(() => { Settings.ShowSeekbar = !Settings.ShowSeekbar; Keep(); }),
+                ["ButtonColors"] = Sync(ChooseButtonColors),
+                ["SeekbarColors"] = Sync(ChooseSeekbarColors),
+                ["StatusbarColors"] = Sync(ChooseStatusbarColors),
+                ["CustomizeSeekbar"] = Sync(CustomizeSeekbar),
+                ["CustomizeStatusbar"] = Sync(CustomizeStatusbar),
+                ["CustomizeConsole"] = Sync(CustomizeConsole),
+                ["BackgroundPicture"] = Sync(ChooseBackgroundPicture),
                 ["Changelog"] = Sync(() => new ChangelogDialog(Settings.ReleasesUrl) { Owner = this }.ShowDialog()),
                 ["CheckUpdates"] = async () => MessageBox.Show(this,
                     ChangelogDialog.Describe(await UpdateCheckService.CheckAsync(Settings.ReleasesUrl)), "Check for updates"),
             };
             BuildMenu();
+            SeekbarHost.SizeChanged += (_, _) => DrawSeekbar();
+            _bookmarks.CollectionChanged += (_, _) => DrawSeekbar();
+            var tick = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+            tick.Tick += async (_, _) =>
+            {
+                ClockText.Text = DateTime.Now.ToString("HH:mm");
+                if (_video is null || !SeekbarHost.IsVisible) return;
+                try { _position = (await _mpc.GetFreshPositionAsync()).Position; } catch (HttpRequestException) { }
+                DrawSeekbar();
+            };
+            tick.Start();
+            ApplyLayout();
         }
 
         private static Func<Task> Sync(Action action) => () => { action(); return Task.CompletedTask; };
@@ -115,6 +141,15 @@ namespace MpcHcVideoEditor
             }
             var bookmarks = MainMenu.Items.OfType<MenuItem>().First(m => (string)m.Header == "Bookmarks");
             bookmarks.Items.Add(Item("Processing order", "ProcessingOrder"));
+            var look = new MenuItem { Header = "Appearance" };
+            look.Items.Add(Item("Button colours", "ButtonColors"));
+            look.Items.Add(Item("Seekbar colours", "SeekbarColors"));
+            look.Items.Add(Item("Statusbar and console colours", "StatusbarColors"));
+            look.Items.Add(Item("Customize seekbar", "CustomizeSeekbar"));
+            look.Items.Add(Item("Customize statusbar", "CustomizeStatusbar"));
+            look.Items.Add(Item("Customize console", "CustomizeConsole"));
+            look.Items.Add(Item("Background picture", "BackgroundPicture"));
+            MainMenu.Items.Add(look);
             var help = new MenuItem { Header = "Help" };
             help.Items.Add(Item("Diagnostics", "Diagnostics"));
             help.Items.Add(Item("What's new", "Changelog"));
@@ -142,6 +177,7 @@ namespace MpcHcVideoEditor
         {
             _log.Add(text, level);
             StatusText.Text = text;
+            if (Settings.StatusbarFlash) Statusbar.BeginAnimation(OpacityProperty, new DoubleAnimation(0.4, 1, TimeSpan.FromMilliseconds(400)));
             if (toast) Toast.Show(this, text);
         }
 
@@ -458,6 +494,172 @@ namespace MpcHcVideoEditor
         {
             var dialog = new OpenFolderDialog { InitialDirectory = start ?? "" };
             return dialog.ShowDialog(this) is true ? dialog.FolderName : null;
+        }
+
+        // --- appearance: each choice is saved and shown at once -------------------------------------
+
+        private void Keep()
+        {
+            _settings.Save();
+            ApplyLayout();
+        }
+
+        private void ChooseButtonColors()
+        {
+            var dialog = new ButtonColorsDialog(Settings.ButtonColors) { Owner = this };
+            if (dialog.ShowDialog() is not true) return;
+            Settings.ButtonColors = dialog.Result;
+            ButtonColors.Apply(Settings.ButtonColors, ThemeService.Current);
+            Keep();
+        }
+
+        private void ChooseSeekbarColors()
+        {
+            var dialog = new SeekbarColorsDialog(Settings) { Owner = this };
+            if (dialog.ShowDialog() is not true) return;
+            (Settings.SeekbarColor, Settings.SeekbarBorderColor, Settings.SeekbarTrackColor) = (dialog.SeekbarColor, dialog.SeekbarBorderColor, dialog.SeekbarTrackColor);
+            (Settings.SeekbarMarkColor, Settings.SeekbarPlayheadColor, Settings.SeekbarWaveformColor) = (dialog.SeekbarMarkColor, dialog.SeekbarPlayheadColor, dialog.SeekbarWaveformColor);
+            Keep();
+        }
+
+        private void ChooseStatusbarColors()
+        {
+            var s = Settings;
+            var dialog = new StatusbarColorsDialog(s)
+            {
+                Owner = this,
+                Preview = (fill, text) => StatusbarAppearance.Apply(new AppSettings
+                {
+                    StatusbarColor = fill, StatusbarTextColor = text, ConsoleLogColor = s.ConsoleLogColor, ConsoleLogTextColor = s.ConsoleLogTextColor,
+                }, ThemeService.Current),
+            };
+            if (dialog.ShowDialog() is true)
+            {
+                (s.StatusbarColor, s.StatusbarTextColor) = (dialog.StatusbarColor, dialog.StatusbarTextColor);
+                (s.ConsoleLogColor, s.ConsoleLogTextColor) = (dialog.ConsoleLogColor, dialog.ConsoleLogTextColor);
+                _settings.Save();
+            }
+            StatusbarAppearance.Apply(s, ThemeService.Current);
+        }
+
+        private void CustomizeSeekbar()
+        {
+            var dialog = new CustomizeSeekbarDialog(Settings) { Owner = this, PreviewHidden = hidden => SeekbarHost.Visibility = hidden ? Visibility.Collapsed : Visibility.Visible };
+            if (dialog.ShowDialog() is true)
+            {
+                (Settings.SeekbarBracketStyle, Settings.SeekbarOpacity) = (dialog.BracketStyle, dialog.SeekbarOpacity);
+                (Settings.SeekbarBarEnabled, Settings.ShowSeekbar) = (dialog.SeekbarBarEnabled, !dialog.HideSeekbar);
+                _settings.Save();
+            }
+            ApplyLayout();
+        }
+
+        private void CustomizeStatusbar()
+        {
+            var dialog = new CustomizeStatusbarDialog(Settings) { Owner = this, Preview = (show, clock, height, _) => ShowStatusbar(show, clock, height) };
+            if (dialog.ShowDialog() is true)
+            {
+                (Settings.ShowStatusbar, Settings.ShowStatusbarClock) = (dialog.ShowStatusbar, dialog.ShowClock);
+                (Settings.StatusbarHeight, Settings.StatusbarFlash) = (dialog.StatusbarHeight, dialog.Animations);
+                _settings.Save();
+            }
+            ApplyLayout();
+        }
+
+        private void CustomizeConsole()
+        {
+            var dialog = new CustomizeConsoleDialog(Settings) { Owner = this };
+            if (dialog.ShowDialog() is not true) return;
+            (Settings.ShowConsoleLog, Settings.ConsoleLogTimes, Settings.ConsoleLogHeight) = (dialog.ShowConsoleLog, dialog.ConsoleLogTimes, dialog.ConsoleLogHeight);
+            Keep();
+        }
+
+        private void ChooseBackgroundPicture()
+        {
+            var dialog = new BackgroundPictureDialog(Settings) { Owner = this, Preview = ShowBackground };
+            if (dialog.ShowDialog() is true)
+            {
+                var s = Settings;
+                (s.BackgroundImage, s.BackgroundImageFolder, s.BackgroundImageSource) = (dialog.Picture, dialog.Folder, dialog.Source);
+                (s.BackgroundImageStrength, s.BackgroundImageBlur, s.BackgroundImageTint) = (dialog.Strength, dialog.Blur, dialog.Tint);
+                s.BookmarkTextColor = dialog.TextColor;
+                _settings.Save();
+            }
+            ApplyLayout();
+        }
+
+        /// <summary>Shows the statusbar, console, seekbar and background as the settings say.</summary>
+        private void ApplyLayout()
+        {
+            var s = Settings;
+            ShowStatusbar(s.ShowStatusbar, s.ShowStatusbarClock, s.StatusbarHeight);
+            ConsolePanel.Visibility = s.ShowConsoleLog ? Visibility.Visible : Visibility.Collapsed;
+            ConsolePanel.Height = s.ConsoleLogHeight;
+            ConsolePanel.ItemTemplate = (DataTemplate)FindResource(s.ConsoleLogTimes ? "LineWithTime" : "LineNoTime");
+            SeekbarHost.Visibility = s.ShowSeekbar ? Visibility.Visible : Visibility.Collapsed;
+            DrawSeekbar();
+            ShowBackground(BackgroundPicture.For(s), s.BackgroundImageStrength, s.BackgroundImageBlur, s.BackgroundImageTint, s.BookmarkTextColor);
+        }
+
+        private void ShowStatusbar(bool show, bool clock, double height)
+        {
+            Statusbar.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+            ClockText.Visibility = clock ? Visibility.Visible : Visibility.Collapsed;
+            Statusbar.Height = height;
+        }
+
+        /// <summary>The picture at strength percent, blurred, under a wash of the panel colour at tint percent; the bookmark text in the chosen colour.</summary>
+        private void ShowBackground(string picture, double strength, double blur, double tint, string textColor)
+        {
+            try { BackdropImage.Source = picture.Length == 0 ? null : new BitmapImage(new Uri(picture)); }
+            catch (Exception ex) when (ex is IOException or NotSupportedException) { BackdropImage.Source = null; }
+            BackdropImage.Opacity = strength / 100;
+            BackdropImage.Effect = blur > 0 ? new BlurEffect { Radius = blur } : null;
+            BackdropTint.Opacity = tint / 100;
+            if (textColor is "black" or "white") BookmarkList.Foreground = textColor == "black" ? Brushes.Black : Brushes.White;
+            else BookmarkList.SetResourceReference(ForegroundProperty, "TextPrimary");
+        }
+
+        /// <summary>The track, the bar up to the playhead, a bracket at each end of every bookmark and the playhead.</summary>
+        private void DrawSeekbar()
+        {
+            var s = Settings;
+            double width = SeekbarHost.ActualWidth, height = SeekbarHost.ActualHeight;
+            SeekbarHost.Children.Clear();
+            if (width <= 0) return;
+            double At(double seconds) => _duration > 0 ? Math.Clamp(seconds / _duration, 0, 1) * width : 0;
+            void Add(UIElement part, double left) { Canvas.SetLeft(part, left); SeekbarHost.Children.Add(part); }
+            Add(new Border
+            {
+                Width = width, Height = height, BorderThickness = new Thickness(1),
+                Background = Paint(s.SeekbarTrackColor, ThemeService.Current.TimelineTrack),
+                BorderBrush = Paint(s.SeekbarBorderColor, ThemeService.Current.BorderBrush),
+            }, 0);
+            if (s.SeekbarBarEnabled)
+                Add(new Rectangle { Width = At(_position), Height = height, Opacity = s.SeekbarOpacity, Fill = Paint(s.SeekbarColor, ThemeService.Current.TimelinePosition) }, 0);
+            var mark = Paint(s.SeekbarMarkColor, "#FFFFFF");
+            var (open, close) = s.SeekbarBracketStyle switch
+            {
+                SeekbarBracketStyle.Classic => ("[", "]"),
+                SeekbarBracketStyle.Lines => ("|", "|"),
+                SeekbarBracketStyle.Chevrons => ("<", ">"),
+                _ => ("", ""),
+            };
+            if (open.Length > 0)
+                foreach (var b in _bookmarks.Where(b => b.IsValid))
+                {
+                    Add(new TextBlock { Text = open, Foreground = mark, FontWeight = FontWeights.Bold }, At(b.StartSeconds));
+                    Add(new TextBlock { Text = close, Foreground = mark, FontWeight = FontWeights.Bold }, At(b.EndSeconds) - 6);
+                }
+            Add(new Rectangle { Width = 2, Height = height, Fill = Paint(s.SeekbarPlayheadColor, SeekbarAppearance.IsNone(s.SeekbarMarkColor) ? "#FFFFFF" : s.SeekbarMarkColor) }, At(_position));
+        }
+
+        /// <summary>A seekbar colour setting: its own colour, nothing for "none", else the theme's.</summary>
+        private static Brush Paint(string setting, string themeDefault)
+        {
+            if (SeekbarAppearance.IsNone(setting)) return Brushes.Transparent;
+            var hex = ButtonColors.IsColour(setting) ? setting : ButtonColors.IsColour(themeDefault) ? themeDefault : "#FFFFFF";
+            return new SolidColorBrush((Color)ColorConverter.ConvertFromString(hex));
         }
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)

@@ -7,6 +7,9 @@
  * the owner reads. The constructor seeds those properties too, so after Cancel they still hold the
  * starting values.
  */
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
 using MpcHcVideoEditor.Services;
 
 namespace MpcHcVideoEditor.Dialogs;

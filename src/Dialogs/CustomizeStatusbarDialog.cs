@@ -4,6 +4,7 @@
  * handlers that call Push, which passes all four values to Preview. Ok_Click reads the same four
  * values into the public properties and rounds the height the same way Push does.
  */
+using System.Windows;
 using MpcHcVideoEditor.Services;
 
 namespace MpcHcVideoEditor.Dialogs;

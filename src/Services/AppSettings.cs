@@ -47,6 +47,10 @@ namespace MpcHcVideoEditor.Services
         public string SeekbarMarkColor   { get; set; } = "theme";
         public string SeekbarPlayheadColor { get; set; } = "theme";
         public string SeekbarWaveformColor { get; set; } = "theme";
+        public SeekbarBracketStyle SeekbarBracketStyle { get; set; } = SeekbarBracketStyle.Classic;
+        public double SeekbarOpacity { get; set; } = 0.5;
+        public bool SeekbarBarEnabled { get; set; } = true;
+        public bool ShowSeekbar { get; set; } = true;
 
         public bool ShowStatusbar { get; set; } = true;
         /// <summary>
