@@ -100,6 +100,8 @@ namespace MpcHcVideoEditor
                 ["StripMetadata"] = Sync(StripMetadata),
                 ["ProcessingOrder"] = Sync(ProcessingOrder),
                 ["Diagnostics"] = Sync(() => new DiagnosticsDialog(_mpc, _ffmpeg, _video ?? "") { Owner = this }.ShowDialog()),
+                ["ToggleToolbar"] = Sync(() => { Settings.ShowToolbar = !Settings.ShowToolbar; Keep(); }),
+                ["OpenSettings"] = Sync(OpenSettings),
                 ["ToggleSeekbar"] = Sync(() => { Settings.ShowSeekbar = !Settings.ShowSeekbar; Keep(); }),
                 ["ButtonColors"] = Sync(ChooseButtonColors),
                 ["SeekbarColors"] = Sync(ChooseSeekbarColors),
@@ -592,6 +594,7 @@ namespace MpcHcVideoEditor
         private void ApplyLayout()
         {
             var s = Settings;
+            BuildToolbar();
             ShowStatusbar(s.ShowStatusbar, s.ShowStatusbarClock, s.StatusbarHeight);
             ConsolePanel.Visibility = s.ShowConsoleLog ? Visibility.Visible : Visibility.Collapsed;
             ConsolePanel.Height = s.ConsoleLogHeight;
@@ -662,12 +665,51 @@ namespace MpcHcVideoEditor
             return new SolidColorBrush((Color)ColorConverter.ConvertFromString(hex));
         }
 
+        /// <summary>The toolbar entries from the settings; a button runs its action and wears its family's colours.</summary>
+        private void BuildToolbar()
+        {
+            Toolbar.Children.Clear();
+            Toolbar.Visibility = Settings.ShowToolbar ? Visibility.Visible : Visibility.Collapsed;
+            foreach (var item in Settings.Toolbar)
+            {
+                if (item.Kind != ToolbarItemKind.Button) { Toolbar.Children.Add(new Border { DataContext = item, Width = item.Kind == ToolbarItemKind.Spacer ? 12 : 0 }); continue; }
+                var button = new Button { DataContext = item, Content = BindableActions.ById(item.ActionId)?.Name ?? item.ActionId, Padding = new Thickness(8, 3, 8, 3), Margin = new Thickness(0, 0, 4, 4) };
+                if (ButtonColors.StyleKeyOf(ButtonColors.FamilyOf(item.Key)) is { } style) button.SetResourceReference(StyleProperty, style);
+                button.Click += (_, _) => Run(item.ActionId);
+                Toolbar.Children.Add(button);
+            }
+        }
+
+        private void OpenSettings()
+        {
+            new SettingsDialog(_settings) { Owner = this }.ShowDialog();
+            _mpc = new MpcHcService(Settings.PlayerPath, Settings.WebInterfacePort);
+            ApplyLayout();
+        }
+
+        // --- bindings: a key or a side mouse button runs the action bound to it ------------------------
+
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
+            if (e.OriginalSource is TextBox) return;
+            var key = e.Key == Key.System ? e.SystemKey : e.Key;
+            var pressed = new HotkeyBinding(HotkeyBinding.HotkeyKind.Keyboard, key, Keyboard.Modifiers);
+            // The fixed undo and redo keystrokes that BindingClash keeps from every action.
+            string? id = BindingClash.Owner(pressed) is null ? BoundTo(pressed) : key == Key.Z ? "UndoEdit" : "RedoEdit";
+            if (id is null) return;
+            e.Handled = true;
+            Run(id);
         }
 
         private void Window_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            if (e.ChangedButton is MouseButton.Left or MouseButton.Right) return;
+            if (BoundTo(new HotkeyBinding(HotkeyBinding.HotkeyKind.Mouse, null, Keyboard.Modifiers, e.ChangedButton)) is not { } id) return;
+            e.Handled = true;
+            Run(id);
         }
+
+        private string? BoundTo(HotkeyBinding pressed) =>
+            Settings.Keybindings.FirstOrDefault(b => HotkeyBinding.Parse(b.Value).Display == pressed.Display).Key;
     }
 }

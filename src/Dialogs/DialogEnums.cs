@@ -11,7 +11,8 @@ public enum AdvancedKind
     Flag,
     Folder,
     Hotkey,
-    Color
+    Color,
+    Choice
 }
 
 public enum ConflictResult

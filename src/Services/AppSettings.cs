@@ -30,6 +30,18 @@ namespace MpcHcVideoEditor.Services
         /// </summary>
         public HotkeyBinding Hotkey { get; set; } = HotkeyBinding.None;
 
+        /// <summary>Action id → its binding's settings string; none at first.</summary>
+        public System.Collections.Generic.Dictionary<string, string> Keybindings { get; set; } = new();
+
+        public bool ShowToolbar { get; set; } = true;
+        public System.Collections.Generic.List<ToolbarItem> Toolbar { get; set; } = new()
+        {
+            new(ToolbarItemKind.Button, "MergeSelected", "merge"), new(ToolbarItemKind.Button, "ConvertFiles", "convert"),
+            new(ToolbarItemKind.Button, "StripAudio", "strip-audio"), new(ToolbarItemKind.Button, "ExportAnimation", "export-animation"),
+            new(ToolbarItemKind.Button, "RotateImages", "rotate-images"), new(ToolbarItemKind.Button, "SortImages", "sort-images"),
+            new(ToolbarItemKind.Expander), new(ToolbarItemKind.Button, "OpenSettings"),
+        };
+
         // --- the way the clips are viewed, and what the seek bar is painted in -----
 
         /// <summary>How the clip list is shown; "list" by default.</summary>
