@@ -99,6 +99,7 @@ namespace MpcHcVideoEditor
                 ["RotateImages"] = Sync(RotateImages),
                 ["StripMetadata"] = Sync(StripMetadata),
                 ["ProcessingOrder"] = Sync(ProcessingOrder),
+                ["LabelBookmark"] = Sync(LabelBookmark),
                 ["Diagnostics"] = Sync(() => new DiagnosticsDialog(_mpc, _ffmpeg, _video ?? "") { Owner = this }.ShowDialog()),
                 ["ToggleToolbar"] = Sync(() => { Settings.ShowToolbar = !Settings.ShowToolbar; Keep(); }),
                 ["OpenSettings"] = Sync(OpenSettings),
@@ -143,6 +144,7 @@ namespace MpcHcVideoEditor
             }
             var bookmarks = MainMenu.Items.OfType<MenuItem>().First(m => (string)m.Header == "Bookmarks");
             bookmarks.Items.Add(Item("Processing order", "ProcessingOrder"));
+            bookmarks.Items.Add(Item("Label the selected bookmark", "LabelBookmark"));
             var look = new MenuItem { Header = "Appearance" };
             look.Items.Add(Item("Button colours", "ButtonColors"));
             look.Items.Add(Item("Seekbar colours", "SeekbarColors"));
@@ -229,6 +231,13 @@ namespace MpcHcVideoEditor
                     Command = new RelayCommand(() => Step(entry.Offset)),
                 });
             return menu;
+        }
+
+        private void LabelBookmark()
+        {
+            if (BookmarkList.SelectedItem is not Bookmark b) return;
+            var dialog = new InputDialog("Label", $"A label for bookmark #{b.Index}:", b.Label ?? "") { Owner = this };
+            if (dialog.ShowDialog() is true) Edit("Label", rows => rows[b.Index - 1] = b with { Label = dialog.Value.Trim() });
         }
 
         /// <summary>A first press opens a mark at the playhead, the next press ends it there.</summary>
