@@ -123,7 +123,7 @@ namespace MpcHcVideoEditor
             {
                 ClockText.Text = DateTime.Now.ToString("HH:mm");
                 if (_video is null || !SeekbarHost.IsVisible) return;
-                try { _position = (await _mpc.GetFreshPositionAsync()).Position; } catch (HttpRequestException) { }
+                try { _position = (await _mpc.GetFreshPositionAsync()).Position; } catch (Exception e) when (PlayerUnreachable(e)) { }
                 DrawSeekbar();
             };
             tick.Start();
@@ -131,6 +131,10 @@ namespace MpcHcVideoEditor
         }
 
         private static Func<Task> Sync(Action action) => () => { action(); return Task.CompletedTask; };
+
+        /// <summary>No port set, no answer, or an answer too slow: the player is out of reach.</summary>
+        private static bool PlayerUnreachable(Exception e) =>
+            e is HttpRequestException or InvalidOperationException or TaskCanceledException;
 
         /// <summary>The menu in the catalogue's groups, then the entries the catalogue has no id for.</summary>
         private void BuildMenu()
@@ -201,6 +205,8 @@ namespace MpcHcVideoEditor
 
         private void Show(List<Bookmark> rows)
         {
+            // Any change to the list drops the processing order, which named the old rows.
+            _order = null;
             _bookmarks.Clear();
             for (int i = 0; i < rows.Count; i++) _bookmarks.Add(rows[i] with { Index = i + 1 });
         }
@@ -262,7 +268,7 @@ namespace MpcHcVideoEditor
         private async Task EnterTimeManual()
         {
             double? now = null;
-            try { now = (await _mpc.GetFreshPositionAsync()).Position; } catch (HttpRequestException) { }
+            try { now = (await _mpc.GetFreshPositionAsync()).Position; } catch (Exception e) when (PlayerUnreachable(e)) { }
             string seed = "", error = "";
             while (true)
             {
@@ -274,6 +280,8 @@ namespace MpcHcVideoEditor
                 seed = dialog.Value;
                 if (!parsed.IsRange && open is not null && parsed.Start <= open.StartSeconds)
                     error = $"The end must come after the open mark at {Bookmark.FormatTime(open.StartSeconds)}.";
+                else if (parsed.End <= parsed.Start)
+                    error = "The end must come after the start.";
                 else { Mark(parsed.Start, parsed.End); return; }
             }
         }
@@ -302,8 +310,8 @@ namespace MpcHcVideoEditor
             File.WriteAllText(dialog.FileName, dialog.FilterIndex switch
             {
                 2 => CutListFormats.WriteYouTube(cuts),
-                3 => CutListFormats.WriteEdl(cuts, _fps, Path.GetFileNameWithoutExtension(_video ?? dialog.FileName)),
-                _ => CutListFormats.WriteCsv(cuts),
+                3 => CutListFormats.WriteEdl(cuts, _fps, Path.GetFileNameWithoutExtension(_video ?? dialog.FileName), _order is not null),
+                _ => CutListFormats.WriteCsv(cuts, _order is not null),
             });
             _log.AddFile("Bookmarks exported", dialog.FileName);
         }

@@ -219,27 +219,14 @@ namespace MpcHcVideoEditor.Dialogs
             return Assembly.GetExecutingAssembly().GetName().Version?.ToString(3) ?? "unknown";
         }
 
-        private static string Found(string tool)
+        private string Found(string tool)
         {
             return FindTool(tool) is { } found ? found : "NOT FOUND";
         }
 
-        private static string? FindTool(string tool)
-        {
-            // The folders are tried in this order and the first existing file wins, so a copy
-            // beside the app takes precedence over one in its ffmpeg subfolder.
-            foreach (string folder in new[]
-            {
-                PortablePaths.AppFolder,
-                Path.Combine(PortablePaths.AppFolder, "ffmpeg"),
-                AppContext.BaseDirectory
-            })
-            {
-                string candidate = Path.Combine(folder, tool);
-                if (File.Exists(candidate)) return candidate;
-            }
-            return null;
-        }
+        // Where the app really runs the tool from: the FFmpegFolder setting, or else the search
+        // FFmpegService's bare name gets.
+        private string? FindTool(string tool) => _ffmpeg.Locate(tool);
 
         private static string Indent(string text)
         {

@@ -291,11 +291,14 @@ public partial class DuplicatesDialog : Window
             // Files are found on a thread-pool thread so the window stays responsive. A skipped
             // walk gives no files, so every later file pass gets an empty list.
             IReadOnlyList<string> all = await Step(ct, stepCt => Task.Run(
-                () => DuplicateScanner.FindFiles(folder, folders, stepCt, kinds),
+                () => DuplicateScanner.FindFiles(folder, true, stepCt, kinds),
                 stepCt), walk);
             IReadOnlyList<string> files = walk.WasSkipped
                 ? Array.Empty<string>() : all;
             _fileTotal = files.Count;
+            // Only the video finders take the videos alone; the exact-copy pass takes every file.
+            IReadOnlyList<string> videos = files
+                .Where(f => FileCategories.Of(f) == FileCategory.Videos).ToList();
 
             List<DuplicateGroup> found = [];
             // The passes are taken in the order the checklist shows, so each
@@ -308,7 +311,7 @@ public partial class DuplicatesDialog : Window
             // already holds.
             found.AddRange(await Step(ct,
                 stepCt => _scanner.FindNearIdenticalAsync(
-                    Rest(files, found), progress, stepCt),
+                    Rest(videos, found), progress, stepCt),
                 steps[next], steps[next + 1]));
             next += 2;
             if (deep)
@@ -317,7 +320,7 @@ public partial class DuplicatesDialog : Window
                 // in a group.
                 found.AddRange(await Step(ct,
                     stepCt => _scanner.FindSameFootageAsync(
-                        Rest(files, found), progress, stepCt),
+                        Rest(videos, found), progress, stepCt),
                     steps[next], steps[next + 1]));
                 next += 2;
             }

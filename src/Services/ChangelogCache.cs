@@ -134,7 +134,8 @@ public static class ChangelogCache
             sb.AppendLine();
         }
 
-        // Overwrites the previous file whole.
+        // Overwrites the previous file whole, making the app folder first on a new profile.
+        Directory.CreateDirectory(PortablePaths.AppFolder);
         File.WriteAllText(Path, sb.ToString());
     }
 

@@ -1,7 +1,8 @@
 /*
  * Turns a set of bookmarks into CSV rows, chapter lines or an EDL, and parses any of those texts
  * back into start, end and label entries. Each writer first sends the bookmarks through Usable, so
- * output follows start time whatever order the input had. Read calls Detect to choose a parser,
+ * output follows start time whatever order the input had, unless the CSV or EDL writer is asked to
+ * keep a processing order. Read calls Detect to choose a parser,
  * and all the parsers share the same line splitting, time parsing and trimming helpers. Numbers
  * are parsed and formatted with the invariant culture, so the same text reads back the same way
  * under any regional settings.
@@ -25,10 +26,10 @@ public static class CutListFormats
     /// to three decimals (12.5 stays 12.5). ReadCsv skips any row whose first two fields are not
     /// times, so a header added by hand is ignored on reading.
     /// </summary>
-    public static string WriteCsv(IEnumerable<Bookmark> cuts)
+    public static string WriteCsv(IEnumerable<Bookmark> cuts, bool keepOrder = false)
     {
         var sb = new StringBuilder();
-        foreach (var cut in Usable(cuts))
+        foreach (var cut in Usable(cuts, keepOrder))
         {
             sb.AppendLine($"{Num(cut.StartSeconds)},{Num(cut.EndSeconds)},{CsvField(cut.Label)}");
         }
@@ -78,9 +79,9 @@ public static class CutListFormats
         return problems;
     }
 
-    public static string WriteEdl(IEnumerable<Bookmark> cuts, double fps, string title)
+    public static string WriteEdl(IEnumerable<Bookmark> cuts, double fps, string title, bool keepOrder = false)
     {
-        var usable = Usable(cuts);
+        var usable = Usable(cuts, keepOrder);
         // A frame rate of zero or less falls back to 25, which keeps Timecode from dividing by
         // zero frames per second.
         double rate = fps > 0 ? fps : 25.0;
@@ -289,10 +290,11 @@ public static class CutListFormats
 
     /// <summary>
     /// Drops bookmarks whose IsValid is false and sorts the rest by start into a list, so the
-    /// writers can index it and take its Count.
+    /// writers can index it and take its Count. A kept order sorts on one key, and the stable sort
+    /// leaves the rows as handed.
     /// </summary>
-    private static List<Bookmark> Usable(IEnumerable<Bookmark> cuts) =>
-        cuts.Where(b => b.IsValid).OrderBy(b => b.StartSeconds).ToList();
+    private static List<Bookmark> Usable(IEnumerable<Bookmark> cuts, bool keepOrder = false) =>
+        cuts.Where(b => b.IsValid).OrderBy(b => keepOrder ? 0 : b.StartSeconds).ToList();
 
     /// <summary>
     /// Handles both \n and \r\n line endings and drops lines that are blank or only whitespace.

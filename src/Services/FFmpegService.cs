@@ -40,6 +40,14 @@ public sealed class FFmpegService
 
     private string Tool(string name) => _folder is null ? name : Path.Combine(_folder, name);
 
+    /// <summary>The file a tool runs from: in the folder, or else where a bare name is found (the
+    /// app's own folder, which Windows tries first, then PATH); null when there is none.</summary>
+    public string? Locate(string name) =>
+        (_folder is not null ? [_folder]
+            : new[] { AppContext.BaseDirectory }.Concat((Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator)))
+        .SelectMany(dir => new[] { Path.Combine(dir, name), Path.Combine(dir, name + ".exe") })
+        .FirstOrDefault(File.Exists);
+
     /// <summary>The container's duration in seconds, as ffprobe reads it.</summary>
     public async Task<double> GetDurationAsync(string path)
         => double.Parse(await ProbeAsync(path, null, "format=duration"), CultureInfo.InvariantCulture);
@@ -106,11 +114,12 @@ public sealed class FFmpegService
         }
         else
         {
-            // A text file spares escaping the user's text inside the filter.
+            // A text file spares escaping the user's text inside the filter; expansion=none draws
+            // its % signs and backslashes as written.
             textFile = Path.GetTempFileName();
             await File.WriteAllTextAsync(textFile, spec.Text, ct);
             var (x, y) = Place(spec.Position, "text_w", "text_h");
-            filter = $"[0:v]drawtext=textfile='{FilterPath(textFile)}':fontsize=main_h*{Seconds(spec.SizePercent / 100)}:" +
+            filter = $"[0:v]drawtext=textfile='{FilterPath(textFile)}':expansion=none:fontsize=main_h*{Seconds(spec.SizePercent / 100)}:" +
                      $"fontcolor=white@{opacity}:x={x}:y={y}[v]";
         }
         args.AddRange(["-filter_complex", filter, "-map", "[v]", "-map", "0:a?", "-c:a", "copy", output]);

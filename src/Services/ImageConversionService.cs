@@ -2,7 +2,8 @@
  * Turns pictures by a quarter or half turn and reads the small grey grid and capture date that
  * the scene sorter compares pictures by. Decoding and encoding go through SkiaSharp; the date is
  * read from the EXIF block with MetadataExtractor. A turned picture is written in the format it was
- * read in, under its own file name, into the chosen folder or, with no folder, beside itself.
+ * read in, under its own file name into the chosen folder or, with no folder, beside itself under
+ * a numbered name.
  */
 using System.IO;
 using MetadataExtractor;
@@ -16,7 +17,7 @@ public static class ImageConversionService
     public enum RotateBy { Left, Right, Half }
 
     /// <summary>Writes each picture turned by the given amount and returns how many were written.
-    /// An empty output folder writes each picture back beside (over) itself.</summary>
+    /// An empty output folder writes each picture beside itself under a numbered name.</summary>
     public static int Rotate(IEnumerable<string> paths, RotateBy by, string outputDirectory)
     {
         int written = 0;
@@ -43,8 +44,10 @@ public static class ImageConversionService
                 }
                 using var encoded = turned.Encode(format, 95)
                     ?? throw new InvalidDataException($"{Path.GetFileName(path)} cannot be written back as {format}.");
-                var folder = string.IsNullOrEmpty(outputDirectory) ? Path.GetDirectoryName(path)! : outputDirectory;
-                File.WriteAllBytes(Path.Combine(folder, Path.GetFileName(path)), encoded.ToArray());
+                var target = string.IsNullOrEmpty(outputDirectory)
+                    ? FFmpegService.OutputPath(path, Dialogs.ConflictResult.Increment)!
+                    : Path.Combine(outputDirectory, Path.GetFileName(path));
+                File.WriteAllBytes(target, encoded.ToArray());
                 written++;
             }
         }

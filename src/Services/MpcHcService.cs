@@ -15,7 +15,7 @@ namespace MpcHcVideoEditor.Services;
 
 public sealed class MpcHcService
 {
-    private const int PlayPauseCommand = 887;
+    private const int PlayPauseCommand = 889;
     private const int SeekCommand = -1;
 
     private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(2) };

@@ -3,8 +3,8 @@
 
 Started like the player executable: `player.py FILE [--port N]`. It serves the player's
 web-interface pages on 127.0.0.1: variables.html (file, state, position and duration in
-milliseconds and as clock strings) and command.html (wm_command=887 play/pause, wm_command=-1
-with position=hh:mm:ss[.fff] seeks, wm_command=816 exits). The duration is the file's real one
+milliseconds and as clock strings) and command.html (wm_command=887 play, 888 pause, 889
+play/pause, wm_command=-1 with position=hh:mm:ss[.fff] seeks, wm_command=816 exits). The duration is the file's real one
 from ffprobe; the position advances while playing. Without --port it reads WebServerPort from
 the [Settings] section of the ini beside itself (player.ini or mpc-hc.ini), as the app does. When
 the port is already served, it hands the file to that running stand-in (browser.html?path=) and
@@ -50,11 +50,11 @@ class Handler(BaseHTTPRequestHandler):
                 body = "<html><body>" + "".join(f'<p id="{k}">{v}</p>' for k, v in fields.items()) + "</body></html>"
             elif url.path == "/command.html":
                 command = query.get("wm_command", [""])[0]
-                if command == "887":
-                    if player["since"] is None:
-                        player["since"] = time.monotonic()
-                    else:
-                        player["position"], player["since"] = position(), None
+                playing = player["since"] is not None
+                if command in ("887", "889") and not playing:
+                    player["since"] = time.monotonic()
+                elif command in ("888", "889") and playing:
+                    player["position"], player["since"] = position(), None
                 elif command == "-1" and "position" in query:
                     h, m, s = query["position"][0].split(":")
                     player["position"] = min(int(h) * 3600 + int(m) * 60 + float(s), player["duration"])

@@ -69,6 +69,14 @@ public class CutListFormatsTests
         Assert.Equal("00:01:05:13", CutListFormats.Timecode(65.5, 25));
     }
 
+    [Fact]
+    public void CsvAndEdlKeepAProcessingOrderWhenAskedTo()
+    {
+        Bookmark[] order = [new(1, 50, 55), new(2, 10, 20)];
+        Assert.Equal("50,55,\n10,20,\n", CutListFormats.WriteCsv(order, keepOrder: true).ReplaceLineEndings("\n"));
+        Assert.Contains("001  AX       V     C        00:00:50:00", CutListFormats.WriteEdl(order, 25, "t", keepOrder: true));
+    }
+
     [Theory]
     [InlineData(new double[] { 0, 20, 20, 40 }, "at least three chapters")]
     [InlineData(new double[] { 0, 8, 8, 40, 40, 60 }, "Chapter 1 is shorter")]

@@ -98,7 +98,7 @@ public class FFmpegServiceTests(Clips clips) : IClassFixture<Clips>
     {
         var mark = image ? clips.Make(Guid.NewGuid() + ".png", "-f", "lavfi", "-i", "color=white:s=40x30", "-frames:v", "1") : null;
         var output = Out("mark.mp4");
-        await _ffmpeg.WatermarkAsync(clips.Gap, new(image ? null : "WWW", mark, at, size, 1), output);
+        await _ffmpeg.WatermarkAsync(clips.Gap, new(image ? null : "W%W", mark, at, size, 1), output);
 
         var before = (await _ffmpeg.GreyThumbnailAsync(clips.Gap, 1, 8, default))!;
         var after = (await _ffmpeg.GreyThumbnailAsync(output, 1, 8, default))!;

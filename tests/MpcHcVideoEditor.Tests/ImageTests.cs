@@ -69,7 +69,8 @@ public class ImageTests
         var path = Path.Combine(_folder, "photo.jpg");
         File.WriteAllBytes(path, Picture(SKEncodedImageFormat.Jpeg));
         ImageConversionService.Rotate([path], ImageConversionService.RotateBy.Right, "");
-        using var codec = SKCodec.Create(path);
+        Assert.Equal(new SKSizeI(4, 2), SKCodec.Create(path).Info.Size);
+        using var codec = SKCodec.Create(Path.Combine(_folder, "photo (2).jpg"));
         Assert.Equal(SKEncodedImageFormat.Jpeg, codec.EncodedFormat);
         Assert.Equal(new SKSizeI(2, 4), codec.Info.Size);
     }
