@@ -435,17 +435,53 @@ namespace MpcHcVideoEditor
             }
         }
 
-        /// <summary>Joins the picked videos; the tip beside the cursor says how the order is picked.</summary>
+        /// <summary>Joins the picked videos in the order they were clicked, which the tip beside the
+        /// cursor lists, and shows them as the merge list while they are joined.</summary>
         private async Task Merge()
         {
             var tip = SelectionOrderTip.Open();
+            var clicked = new List<string>();
+            // This dispatcher's timers keep ticking while the modal picker is up: a name that
+            // appears in its file-name box goes to the end, a name that goes is dropped.
+            var watch = new DispatcherTimer(TimeSpan.FromMilliseconds(100), DispatcherPriority.Normal, (_, _) =>
+            {
+                var names = SelectionOrderTip.PickerNames();
+                var added = names.Where(n => !clicked.Contains(n)).ToList();
+                if (clicked.RemoveAll(n => !names.Contains(n)) + added.Count == 0) return;
+                clicked.AddRange(added);
+                tip.Show(clicked);
+            }, Dispatcher);
             string[] files;
-            try { files = PickFiles(VideoFilter); } finally { tip.Close(); }
+            try { files = PickFiles(VideoFilter); } finally { watch.Stop(); tip.Close(); }
             if (files.Length < 2) return;
+            // A pick the box never showed goes after the clicked ones, in the dialog's order.
+            files = files.OrderBy(f => clicked.IndexOf(Path.GetFileName(f)) is int i and >= 0 ? i : int.MaxValue).ToArray();
+
+            var rows = files.Select((f, i) => new MergeFileItem(i, f)).ToList();
+            new Window { Owner = this, Title = "Merge", Width = 460, SizeToContent = SizeToContent.Height, Content = new ListBox { ItemsSource = rows } }.Show();
+            foreach (var row in rows)
+            {
+                row.DurationSeconds = await _ffmpeg.GetDurationAsync(row.FullPath);
+                row.Thumbnail = await Frame(row.FullPath, 0);
+                row.EndThumbnail = await Frame(row.FullPath, Math.Max(0, row.DurationSeconds - 0.5));
+            }
+            // Files before the one being prepared are merged; the join itself (no index) ends all.
+            EventHandler<FFmpegProgressEventArgs> follow = (_, e) => Dispatcher.Invoke(() =>
+            {
+                int at = e.ItemIndex ?? rows.Count;
+                foreach (var row in rows)
+                    row.State = row.Index < at ? MergeFileState.Merged : row.Index == at ? MergeFileState.Preparing : MergeFileState.Waiting;
+            });
             var output = Beside(files[0], "merged", ".mp4");
-            await _ffmpeg.MergeAsync(files, output);
+            _ffmpeg.Progress += follow;
+            try { await _ffmpeg.MergeAsync(files, output); } finally { _ffmpeg.Progress -= follow; }
             Done($"{files.Length} videos merged", output);
         }
+
+        /// <summary>A small grey picture of the frame at the given second, or null.</summary>
+        private async Task<ImageSource?> Frame(string path, double at) =>
+            await _ffmpeg.GreyThumbnailAsync(path, at, 48, default) is { } grey
+                ? BitmapSource.Create(48, 48, 96, 96, PixelFormats.Gray8, null, grey, 48) : null;
 
         // --- file tools, each on the folder the user picks -------------------------------------------
 

@@ -4,12 +4,15 @@
  * empty-state instructions and starts a 30 ms timer. Each tick and each Show call runs Follow,
  * which converts the cursor position from device pixels and keeps the panel inside the work area
  * that ScreenFit.WorkAreaAt returns. Callers pass the whole current ordered list to Show each
- * time, and the panel rebuilds every line from it. Closing the window stops the timer.
+ * time, and the panel rebuilds every line from it; PickerNames reads the picks from the open
+ * dialog's file-name box. Closing the window stops the timer.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
@@ -167,6 +170,40 @@ internal sealed class SelectionOrderTip : Window
     [DllImport("user32.dll")] private static extern int GetWindowLong(IntPtr hWnd, int index);
     [DllImport("user32.dll")] private static extern int SetWindowLong(IntPtr hWnd, int index, int newStyle);
     [DllImport("user32.dll")] private static extern bool GetCursorPos(out Point32 point);
+
+    private delegate bool WindowVisitor(IntPtr hWnd, IntPtr data);
+    [DllImport("user32.dll")] private static extern bool EnumThreadWindows(uint thread, WindowVisitor visit, IntPtr data);
+    [DllImport("kernel32.dll")] private static extern uint GetCurrentThreadId();
+    [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern int GetClassName(IntPtr hWnd, StringBuilder name, int max);
+    [DllImport("user32.dll")] private static extern bool IsWindowVisible(IntPtr hWnd);
+    [DllImport("user32.dll")] private static extern IntPtr GetDlgItem(IntPtr dialog, int id);
+    [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern IntPtr FindWindowEx(IntPtr parent, IntPtr after, string? className, string? title);
+    [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern int GetWindowTextLength(IntPtr hWnd);
+    [DllImport("user32.dll", CharSet = CharSet.Unicode)] private static extern int GetWindowText(IntPtr hWnd, StringBuilder text, int max);
+
+    /// <summary>
+    /// The names in the file-name box of the open dialog that this thread shows, in the order the
+    /// box lists them: "a.mp4" "b.mp4" for several picks, a bare name for one, none without a dialog.
+    /// </summary>
+    public static IReadOnlyList<string> PickerNames()
+    {
+        var text = "";
+        EnumThreadWindows(GetCurrentThreadId(), (hWnd, _) =>
+        {
+            var name = new StringBuilder(16);
+            GetClassName(hWnd, name, name.Capacity);
+            if (name.ToString() != "#32770" || !IsWindowVisible(hWnd)) return true;
+            // The file-name box (control 0x47C) holds an edit, directly or inside a combo box.
+            IntPtr box = GetDlgItem(hWnd, 0x47C), combo = FindWindowEx(box, IntPtr.Zero, "ComboBox", null);
+            IntPtr edit = FindWindowEx(combo == IntPtr.Zero ? box : combo, IntPtr.Zero, "Edit", null);
+            var typed = new StringBuilder(GetWindowTextLength(edit) + 1);
+            GetWindowText(edit, typed, typed.Capacity);
+            text = typed.ToString();
+            return false;
+        }, IntPtr.Zero);
+        var quoted = Regex.Matches(text, "\"([^\"]+)\"").Select(m => m.Groups[1].Value).ToList();
+        return quoted.Count > 0 || text.Trim().Length == 0 ? quoted : [text.Trim()];
+    }
 
     private void Follow()
     {
