@@ -296,7 +296,7 @@ public partial class DuplicatesDialog : Window
             IReadOnlyList<string> files = walk.WasSkipped
                 ? Array.Empty<string>() : all;
             _fileTotal = files.Count;
-            // Only the video finders take the videos alone; the exact-copy pass takes every file.
+            // The video finders take only the videos; the exact-copy pass takes every file.
             IReadOnlyList<string> videos = files
                 .Where(f => FileCategories.Of(f) == FileCategory.Videos).ToList();
 

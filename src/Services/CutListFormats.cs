@@ -290,11 +290,13 @@ public static class CutListFormats
 
     /// <summary>
     /// Drops bookmarks whose IsValid is false and sorts the rest by start into a list, so the
-    /// writers can index it and take its Count. A kept order sorts on one key, and the stable sort
-    /// leaves the rows as handed.
+    /// writers can index it and take its Count; a kept order leaves the rows as handed.
     /// </summary>
-    private static List<Bookmark> Usable(IEnumerable<Bookmark> cuts, bool keepOrder = false) =>
-        cuts.Where(b => b.IsValid).OrderBy(b => keepOrder ? 0 : b.StartSeconds).ToList();
+    private static List<Bookmark> Usable(IEnumerable<Bookmark> cuts, bool keepOrder = false)
+    {
+        var valid = cuts.Where(b => b.IsValid);
+        return (keepOrder ? valid : valid.OrderBy(b => b.StartSeconds)).ToList();
+    }
 
     /// <summary>
     /// Handles both \n and \r\n line endings and drops lines that are blank or only whitespace.

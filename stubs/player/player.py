@@ -4,11 +4,11 @@
 Started like the player executable: `player.py FILE [--port N]`. It serves the player's
 web-interface pages on 127.0.0.1: variables.html (file, state, position and duration in
 milliseconds and as clock strings) and command.html (wm_command=887 play, 888 pause, 889
-play/pause, wm_command=-1 with position=hh:mm:ss[.fff] seeks, wm_command=816 exits). The duration is the file's real one
-from ffprobe; the position advances while playing. Without --port it reads WebServerPort from
-the [Settings] section of the ini beside itself (player.ini or mpc-hc.ini), as the app does. When
-the port is already served, it hands the file to that running stand-in (browser.html?path=) and
-exits, as the single-instance player does.
+play/pause, wm_command=-1 with position=hh:mm:ss[.fff] seeks, wm_command=816 exits). The
+duration is the file's real one from ffprobe; the position advances while playing. Without
+--port it reads WebServerPort from the [Settings] section of the ini beside itself (player.ini
+or mpc-hc.ini), as the app does. When the port is already served, it hands the file to that
+running stand-in (browser.html?path=) and exits, as the single-instance player does.
 """
 import configparser, os, subprocess, sys, threading, time, urllib.parse, urllib.request
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
