@@ -1,9 +1,9 @@
 /*
  * Register adds one class-wide SizeChanged handler for Button, so a button is judged whenever its
- * size changes, including its first layout. The handler reads a label from the content, tests it
- * against the word list, and either sets the shared brushes as local values or clears them. A
- * private attached flag marks the buttons this class painted, so each is painted once and only
- * those are restored.
+ * size changes, including its first layout, and whenever its content changes. The handler reads
+ * a label from the content, tests it against the word list, and either sets the shared brushes as
+ * local values or clears them. A private attached flag marks the buttons this class painted, so
+ * each is painted once and only those are restored.
  */
 using System;
 using System.Linq;
@@ -58,8 +58,14 @@ public static class NegativeButtons
     public static bool GetSelfColoured(DependencyObject element)
         => (bool)element.GetValue(SelfColouredProperty);
 
-    public static void Register() => EventManager.RegisterClassHandler(
-        typeof(Button), FrameworkElement.SizeChangedEvent, new SizeChangedEventHandler(OnSizeChanged));
+    public static void Register()
+    {
+        EventManager.RegisterClassHandler(
+            typeof(Button), FrameworkElement.SizeChangedEvent, new SizeChangedEventHandler(OnSizeChanged));
+        // A fixed-width button keeps its size when its label changes, so a new label is judged too.
+        ContentControl.ContentProperty.OverrideMetadata(typeof(Button),
+            new FrameworkPropertyMetadata((button, _) => OnSizeChanged(button, null!)));
+    }
 
     static void OnSizeChanged(object sender, SizeChangedEventArgs e)
     {

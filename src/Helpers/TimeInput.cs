@@ -1,10 +1,11 @@
 /*
  * Turns typed text into seconds from the start of a video, either as one point or as a start and
  * end pair, and turns seconds back into short labels. TryParse first tries the whole text as a
- * range word. Failing that, it splits the text at the first dash after its first character and
- * hands each side to TryParseOne, and the end side gets the start as its last mark. TryParseOne
- * tries, in order, a keyword, a sum or difference, a percentage, a refusal of range words, then
- * clock style when a colon is present and spoken units otherwise. The context-reading helpers
+ * range word. Failing that, it splits the text at the first dash after its first character that
+ * is not the hyphen of a spelled-out number, and hands each side to TryParseOne, and the end
+ * side gets the start as its last mark. TryParseOne tries, in order, a keyword, a sum or
+ * difference, a percentage, a refusal of range words, then clock style when a colon is present
+ * and spoken units otherwise. The context-reading helpers
  * return false only when the text is not their form and true when it is, leaving error empty on
  * success and filled on failure, while TryParseClock and TryParseSpoken return false on any
  * failure. NumberWords.ToDigits rewrites spelled-out numbers before the spoken reading sees the
@@ -134,6 +135,8 @@ public static class TimeInput
         // A dash only separates two ends once there is a time before it. At position 0 it is a sign, and
         // the single-time reading refuses it as negative.
         int dash = text.IndexOfAny(Dashes, 1);
+        // A hyphen inside a spelled-out number, as in twenty-one, belongs to the number.
+        while (dash > 0 && NumberWords.IsHyphenated(text, dash)) dash = text.IndexOfAny(Dashes, dash + 1);
         // With no dash the whole text is one point and End stays null, so IsRange is false.
         if (dash < 0)
         {
@@ -800,6 +803,16 @@ public static class NumberWords
         ["twenty"] = 20, ["thirty"] = 30, ["forty"] = 40, ["fourty"] = 40, ["fifty"] = 50,
         ["sixty"] = 60, ["seventy"] = 70, ["eighty"] = 80, ["ninety"] = 90,
     };
+
+    /// <summary>
+    /// True when the hyphen at <paramref name="dash"/> joins a tens word to a unit, as in twenty-one.
+    /// </summary>
+    public static bool IsHyphenated(string text, int dash)
+    {
+        string before = Regex.Match(text[..dash], @"[a-z]+$", RegexOptions.IgnoreCase).Value;
+        string after = Regex.Match(text[(dash + 1)..], @"^[a-z]+", RegexOptions.IgnoreCase).Value;
+        return text[dash] == '-' && Tens.ContainsKey(before) && Small.TryGetValue(after, out int unit) && unit is > 0 and < 10;
+    }
 
     /// <summary>
     /// Rewrites any number that was spelled out as words as its digits, and leaves everything else alone,

@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
+using MpcHcVideoEditor.Services;
 
 namespace MpcHcVideoEditor.Helpers;
 
@@ -59,9 +60,16 @@ public static class Toast
         {
             // This waits for Loaded because ActualWidth and ActualHeight are only set after
             // layout. For example, an owner at Left 100 that is 1200 wide, with a 300-wide tip,
-            // gives Left = 100 + (1200 − 300) / 2 = 550.
-            tip.Left = owner.Left + (owner.ActualWidth - tip.ActualWidth) / 2;
-            tip.Top = owner.Top + owner.ActualHeight - tip.ActualHeight - 64;
+            // gives Left = 100 + (1200 − 300) / 2 = 550. A maximized owner's Left and Top still
+            // hold its restored place, so there the work area of its monitor gives its bounds.
+            var bounds = new Rect(owner.Left, owner.Top, owner.ActualWidth, owner.ActualHeight);
+            if (owner.WindowState == WindowState.Maximized)
+            {
+                var centre = owner.PointToScreen(new Point(owner.ActualWidth / 2, owner.ActualHeight / 2));
+                bounds = ScreenFit.WorkAreaAt((int)centre.X, (int)centre.Y, owner);
+            }
+            tip.Left = bounds.Left + (bounds.Width - tip.ActualWidth) / 2;
+            tip.Top = bounds.Top + bounds.Height - tip.ActualHeight - 64;
         };
 
         var linger = new DispatcherTimer { Interval = TimeSpan.FromSeconds(3) };

@@ -255,7 +255,9 @@ public static class SceneSorter
         foreach (var (scene, photo) in plan.Scenes.Where(s => s.IsChecked)
                                                   .SelectMany(s => s.Photos.Select(p => (Scene: s, Photo: p))).ToList())
         {
-            ct.ThrowIfCancellationRequested();
+            // A cancel ends the staging only: the pictures already staged still get their new
+            // names in the second pass below, so none is left under a temporary name.
+            if (ct.IsCancellationRequested) break;
             try
             {
                 // placedIn is the picture's current directory, falling back to the plan folder

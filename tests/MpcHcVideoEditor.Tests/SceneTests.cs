@@ -42,4 +42,24 @@ public sealed class SceneTests : IDisposable
         Assert.True(File.Exists(Path.Combine(_folder, "Set 01", "set-01_001.png")));
         Assert.Equal(3, Directory.GetFiles(Path.Combine(_folder, "Set 02")).Length);
     }
+
+    [Fact]
+    public void ACancelPartWayThroughStillGivesTheStagedPicturesTheirNewNames()
+    {
+        Shot("b.png", true, 0); Shot("a.png", true, 1);
+        var plan = SceneSorter.Plan(_folder, false, SceneSorter.DefaultSensitivity);
+        using var cancel = new CancellationTokenSource();
+
+        var result = SceneSorter.Apply(plan, new CancelOnReport(cancel), cancel.Token);
+
+        Assert.Equal((1, 0), (result.Renamed, result.Failures.Count));
+        Assert.Empty(Directory.GetFiles(_folder, "*.sorting"));
+    }
+
+    /// <summary>Cancels the rename at its first report, on the renaming thread.</summary>
+    private sealed class CancelOnReport(CancellationTokenSource cancel) : IProgress<(int Done, string Name)>
+    {
+        public void Report((int Done, string Name) value) => cancel.Cancel();
+    }
 }
+

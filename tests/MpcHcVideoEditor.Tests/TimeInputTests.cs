@@ -33,6 +33,7 @@ public class TimeInputTests
     [InlineData("1 hour, and 4 Minutes", 3840)]
     [InlineData("one hour four minutes", 3840)]
     [InlineData("twenty one seconds", 21)]
+    [InlineData("twenty-one seconds", 21)]
     [InlineData("a minute", 60)]
     [InlineData("two hundred", 200)]
     [InlineData("start", 0)]
