@@ -475,9 +475,8 @@ public partial class BulkRenameDialog : Window
 	{
 		// An empty message stands for the default text below.
 		EmptyText.Text = message.Length > 0 ? message : "Every file here already follows the rules.";
-		// With rows present, the text shows only for a non-empty message; with no rows it always
-		// shows.
-		EmptyText.Visibility = _rows.Count == 0 || message.Length > 0 ? Visibility.Visible : Visibility.Collapsed;
+		// Every message shows, the default one too, with rows present or not.
+		EmptyText.Visibility = Visibility.Visible;
 	}
 
 	/// <summary>Set while a recheck runs, so that the row changes it makes do not

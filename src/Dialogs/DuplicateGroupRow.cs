@@ -87,7 +87,8 @@ namespace MpcHcVideoEditor.Dialogs
 
                 return sizeIsCertain
                     ? $"{count} files size-matched, but the length differs"
-                    : $"{count} files length-matched, but size differs";
+                    : lengthSaysMore ? $"{count} files length-matched, but size differs"
+                    : $"{count} files, but size differs";
             }
         }
 

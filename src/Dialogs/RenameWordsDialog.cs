@@ -165,11 +165,12 @@ public partial class RenameWordsDialog : Window
             words = words.Select(FilenameRules.Clean);
         }
 
-        // Words that end up empty after cleaning are dropped, and duplicates are removed ignoring
-        // case, keeping the first; with regex on, "Foo", "foo" and " bar " become "bar" and "Foo".
+        // Words that end up empty after cleaning are dropped, and duplicates are removed, keeping
+        // the first. A pattern's case is part of it (\d is not \D), so with regex on only exact
+        // repeats go: "Foo", "foo", "Foo" and " bar " become "bar", "Foo" and "foo".
         return words
             .Where(word => word.Length > 0)
-            .Distinct(StringComparer.OrdinalIgnoreCase)
+            .Distinct(regex ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase)
             .OrderBy(word => word, StringComparer.OrdinalIgnoreCase)
             .ToList();
     }

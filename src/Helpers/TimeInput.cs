@@ -750,6 +750,8 @@ public static class TimeInput
     /// </summary>
     public static string Describe(double seconds)
     {
+        // Rounded to the two decimals shown first, so 119.998 reads 2m rather than 1m 60s.
+        seconds = Math.Round(seconds, 2);
         // Hours and minutes come from the whole seconds, and the remainder keeps the fraction:
         // 3725.25 gives 1 hour, 2 minutes and 5.25 left, written 1h 2m 5.25s.
         int wholeSeconds = (int)Math.Floor(seconds);

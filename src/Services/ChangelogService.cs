@@ -103,7 +103,10 @@ public static class ChangelogService
         var heading = new Regex(@"^##[ \t]+(?<version>\S+)(?:[ \t]+[—-][ \t]+(?<date>.+))?$",
                                 RegexOptions.Multiline);
 
-        var matches = heading.Matches(text);
+        // A heading-like line inside a ``` fence is code, not a heading: an odd count of fence
+        // lines before it means it lies inside one.
+        var matches = heading.Matches(text)
+            .Where(m => Regex.Matches(text[..m.Index], @"^[ \t]*```", RegexOptions.Multiline).Count % 2 == 0).ToList();
         var entries = new List<ChangelogEntry>(matches.Count);
         for (int i = 0; i < matches.Count; i++)
         {

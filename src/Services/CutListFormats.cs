@@ -144,9 +144,15 @@ public static class CutListFormats
     public static List<Entry> ReadCsv(string text)
     {
         var spans = new List<Entry>();
+        var row = "";
         foreach (var line in Lines(text))
         {
-            var fields = SplitCsv(line);
+            // A quoted field may hold a line break, so while a quote is open the next line
+            // belongs to the same row.
+            row = row.Length == 0 ? line : row + "\n" + line;
+            if (row.Count(c => c == '"') % 2 == 1) continue;
+            var fields = SplitCsv(row);
+            row = "";
             if (fields.Count >= 2 && TryTime(fields[0], out var begin)
                                   && TryTime(fields[1], out var end) && end > begin)
             {
@@ -196,6 +202,8 @@ public static class CutListFormats
     {
         double rate = fps > 0 ? fps : 25.0;
         var spans = new List<Entry>();
+        // Whether the last event line added a span, the one its clip-name line then labels.
+        bool added = false;
         // The groups are the event number, reel, track, a transition that must be C, and the
         // source in and out. Events with any other transition do not match.
         var eventPattern = new Regex(
@@ -204,9 +212,9 @@ public static class CutListFormats
         foreach (var line in Lines(text))
         {
             var label = Regex.Match(line, @"^\s*\*\s*FROM CLIP NAME:\s*(.+)$", RegexOptions.IgnoreCase);
-            // A clip-name line replaces the label of the most recently added span. If it appears
-            // before any span, it falls through to the event match, fails, and is skipped.
-            if (label.Success && spans.Count > 0)
+            // A clip-name line replaces the label of the span its event just added. After a skipped
+            // event, or before any span, it falls through to the event match, fails, and is skipped.
+            if (label.Success && added)
             {
                 var last = spans[spans.Count - 1];
                 spans[spans.Count - 1] = last with { Label = Trimmed(label.Groups[1].Value) };
@@ -214,12 +222,14 @@ public static class CutListFormats
             }
             var ev = eventPattern.Match(line);
             if (!ev.Success) continue;
+            added = false;
             string source = ev.Groups[3].Value.ToUpperInvariant();
             // Accepts V, V1, V2 and so on, or B. Audio-only events are skipped.
             if (!(source.StartsWith("V") || source == "B")) continue;
             double begin = FromTimecode(ev.Groups[5].Value, rate);
             double end = FromTimecode(ev.Groups[6].Value, rate);
-            if (end > begin) spans.Add(new Entry(begin, end, null));
+            added = end > begin;
+            if (added) spans.Add(new Entry(begin, end, null));
         }
         return spans;
     }

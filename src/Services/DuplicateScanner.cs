@@ -391,7 +391,7 @@ public sealed class DuplicateScanner
             }
             return print;
         }
-        catch (Exception ex) { Diagnostics.Swallowed("DuplicateScan.Fingerprint", ex); return null; }
+        catch (Exception ex) when (ex is not OperationCanceledException) { Diagnostics.Swallowed("DuplicateScan.Fingerprint", ex); return null; }
     }
 
     // One bit per pixel, lit where the pixel is brighter than the frame's own average.

@@ -135,7 +135,7 @@ public static class FilenameRules
                 // the second becomes '-', giving "big_buck-bunny"; "a__b" gives "a-b".
                 var lone = mayJoin && end - i == 1 && folded[i] == '_';
                 result.Append(lone ? '_' : '-');
-                mayJoin = !lone && !underscore;
+                mayJoin = mayJoin && !lone && !underscore;
             }
             else if (underscore)
             {
