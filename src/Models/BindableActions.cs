@@ -1,5 +1,5 @@
 /*
- * Holds a fixed catalogue of actions that a game-pad control can be bound to, and finds an action
+ * Holds a fixed catalogue of actions that a hotkey can be bound to, and finds an action
  * by its identifier. Each entry pairs a stable identifier with a display name and a group label.
  * The catalogue is built once, when the class is first used. Grouping is not a separate structure:
  * entries that share the same group text form a group, so a misspelt label would make a new group.
@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace MpcHcVideoEditor.Models
 {
-    // A thing a pad control can be bound to.
+    // A thing a hotkey can be bound to.
     public sealed record BindableAction(string Id, string Name, string Group);
 
     /// <summary>

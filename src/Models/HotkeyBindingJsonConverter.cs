@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using MpcHcVideoEditor.Models;
 
 namespace MpcHcVideoEditor.Models;
 
@@ -18,8 +17,7 @@ public class HotkeyBindingJsonConverter : JsonConverter<HotkeyBinding>
     {
         if (reader.TokenType == JsonTokenType.String)
         {
-            string? str = reader.GetString();
-            return HotkeyBinding.Parse(str);
+            return HotkeyBinding.Parse(reader.GetString());
         }
 
         // Treat null or unexpected token as unbound.
