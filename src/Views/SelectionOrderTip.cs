@@ -212,7 +212,7 @@ internal sealed class SelectionOrderTip : Window
         var src = PresentationSource.FromVisual(this);
         // Before the window has a presentation source, the identity matrix is used. At 150%
         // scaling M11 is 1.5, so a cursor at pixel 1500 gives cx 1000.
-        var dpi = src?.CompositionTarget?.TransformToDevice ?? new Matrix(1, 0, 0, 1, 0, 0);
+        var dpi = src?.CompositionTarget?.TransformToDevice ?? Matrix.Identity;
         var cx = p.X / dpi.M11;
         var cy = p.Y / dpi.M22;
 
