@@ -49,7 +49,7 @@ public partial class RuleTestDialog
         }
 
         // The same word lists and rules, but without this rule.
-        var alone = new FilenameVocabulary
+        var others = new FilenameVocabulary
         {
             Words = vocabulary.Words,
             Blacklist = vocabulary.Blacklist,
@@ -68,10 +68,10 @@ public partial class RuleTestDialog
         {
             // A name counts only when dropping the rule changes the final output. A rule whose
             // effect another rule undoes or repeats yields no row.
-            var before = FilenameRules.Apply(name, vocabulary);
-            var after = FilenameRules.Apply(name, alone);
-            if (!string.Equals(before, after, StringComparison.Ordinal))
-                _rows.Add(new RuleTestRow(name, before));
+            var withRule = FilenameRules.Apply(name, vocabulary);
+            var withoutRule = FilenameRules.Apply(name, others);
+            if (!string.Equals(withRule, withoutRule, StringComparison.Ordinal))
+                _rows.Add(new RuleTestRow(name, withRule));
         }
 
         // For example, 3 files with 1 changed gives "1 file changed by this rule, out of 3
