@@ -65,29 +65,29 @@ namespace MpcHcVideoEditor.Dialogs
                 if (_group.Kind == DuplicateKind.SameName)
                     return $"{count} folders named “{Files[0].Name}”";
 
-                var sizes = Files.Select(r => r.File).ToList();
+                var files = Files.Select(r => r.File).ToList();
                 // This is the spread of byte sizes over every remaining row; the next line allows
                 // the larger of 4096 bytes or a thousandth of the biggest file, so a group topping
                 // out at 700,000,000 bytes may spread up to 700,000 bytes.
-                long span = sizes.Max(f => f.Bytes) - sizes.Min(f => f.Bytes);
+                long span = files.Max(f => f.Bytes) - files.Min(f => f.Bytes);
 
                 // The whole group, not its first row.
-                bool sizeIsCertain = span <= Math.Max(4096, sizes.Max(f => f.Bytes) / 1000);
+                bool sizeIsCertain = span <= Math.Max(4096, files.Max(f => f.Bytes) / 1000);
 
                 // Where every file has a known length, the lengths must agree
                 // too before the group is called identical.
-                bool sawDurations = sizes.All(f => f.Seconds > 0);
+                bool allHaveLengths = files.All(f => f.Seconds > 0);
                 // Lengths within 2 seconds of each other agree, such as 3600.0 and 3601.5; when
                 // any row lacks a known length, the length test is not applied.
-                bool lengthSaysMore = sawDurations
-                    && sizes.Max(f => f.Seconds) - sizes.Min(f => f.Seconds) <= 2.0;
+                bool lengthsAgree = allHaveLengths
+                    && files.Max(f => f.Seconds) - files.Min(f => f.Seconds) <= 2.0;
 
-                if (sizeIsCertain && (lengthSaysMore || !sawDurations))
+                if (sizeIsCertain && (lengthsAgree || !allHaveLengths))
                     return $"{count} identical files";
 
                 return sizeIsCertain
                     ? $"{count} files size-matched, but the length differs"
-                    : lengthSaysMore ? $"{count} files length-matched, but size differs"
+                    : lengthsAgree ? $"{count} files length-matched, but size differs"
                     : $"{count} files, but size differs";
             }
         }
