@@ -1,7 +1,7 @@
 /*
  * Scans a chosen folder, optionally with its subfolders and only for video extensions, and turns
  * each file into a RenameRow carrying a name proposed by FilenameRules under the vocabulary picked
- * in ModelBox. Generate_Click lists the files and builds the proposals on worker tasks, then adds
+ * in RulesBox. Generate_Click lists the files and builds the proposals on worker tasks, then adds
  * the rows on the UI thread. Each row's Edited action calls Recheck, which recounts clashes per
  * folder, decides which rows may be renamed, enables the Rename button and rewrites the summary
  * line. Rename_Click moves the checked files on a worker task, marks the ones that worked as Done
@@ -218,7 +218,7 @@ public partial class BulkRenameDialog : Window
 		_tick.Tick += (_, _) => ShowWorking();
 		//
 		// The choice of rules is remembered between runs.
-		ModelBox.SelectedIndex = settings.Current.RenameUseCustomRules ? 1 : 0;
+		RulesBox.SelectedIndex = settings.Current.RenameUseCustomRules ? 1 : 0;
 		//
 		// Given a folder, it opens on it. Given none, it waits for one to be chosen.
 		if (!string.IsNullOrWhiteSpace(startIn) && Directory.Exists(startIn)) SetFolder(startIn);
@@ -229,7 +229,7 @@ public partial class BulkRenameDialog : Window
 	/// to the next scan; index 1 is the "Custom words" item.
 	/// </summary>
 	private FilenameVocabulary Vocabulary
-		=> ModelBox.SelectedIndex == 1
+		=> RulesBox.SelectedIndex == 1
 			? new FilenameVocabulary
 			{
 				Blacklist = _settings.Current.RenameBlacklist,
@@ -241,11 +241,11 @@ public partial class BulkRenameDialog : Window
 			}
 			: FilenameVocabulary.Empty;
 
-	private void Model_Changed(object sender, SelectionChangedEventArgs e)
+	private void Rules_Changed(object sender, SelectionChangedEventArgs e)
 	{
 		// Guards against the event arriving before the constructor has stored the settings.
 		if (_settings is null) return;
-		_settings.Current.RenameUseCustomRules = ModelBox.SelectedIndex == 1;
+		_settings.Current.RenameUseCustomRules = RulesBox.SelectedIndex == 1;
 		_settings.Save();
 		//
 		// Already scanned, so the folder is read again under the new rules.
@@ -296,7 +296,7 @@ public partial class BulkRenameDialog : Window
 	private static readonly string[] VideoExtensions = [".mp4", ".mkv", ".avi", ".mov", ".wmv", ".webm", ".mpeg", ".mpg", ".ts", ".m4v", ".flv", ".m2ts"];
 
 	/// <summary>
-	/// Also called by Model_Changed and Words_Click, so if one of those fires while a scan runs,
+	/// Also called by Rules_Changed and Words_Click, so if one of those fires while a scan runs,
 	/// the scan is stopped, not restarted.
 	/// </summary>
 	private async void Generate_Click(object sender, RoutedEventArgs e)
