@@ -284,7 +284,7 @@ public partial class BulkRenameDialog : Window
 		try
 		{
 			var depth = RecurseCheck.IsChecked == true ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-			var files = (System.Collections.Generic.IEnumerable<string>)Directory.EnumerateFiles(_folder, "*", depth);
+			var files = Directory.EnumerateFiles(_folder, "*", depth);
 			if (VideosOnlyCheck.IsChecked == true)
 				files = files.Where(f => VideoExtensions.Contains(System.IO.Path.GetExtension(f), System.StringComparer.OrdinalIgnoreCase));
 			return files.ToList();
@@ -343,7 +343,7 @@ public partial class BulkRenameDialog : Window
 			// how many files there are before the names are worked out.
 			var files = await System.Threading.Tasks.Task.Run(() =>
 			{
-				var lazy = (System.Collections.Generic.IEnumerable<string>)System.IO.Directory.EnumerateFiles(folder, "*", depth);
+				var lazy = System.IO.Directory.EnumerateFiles(folder, "*", depth);
 				if (videosOnly)
 					lazy = lazy.Where(f => VideoExtensions.Contains(System.IO.Path.GetExtension(f), System.StringComparer.OrdinalIgnoreCase));
 				return lazy.ToList();
@@ -366,7 +366,7 @@ public partial class BulkRenameDialog : Window
 					ct.ThrowIfCancellationRequested();
 					// OfType drops any null file name, and the names are sorted case-insensitively
 					// before being proposed on.
-					var names = System.Linq.Enumerable.ToList(byFolder.Select(System.IO.Path.GetFileName).OfType<string>().OrderBy(n => n, System.StringComparer.OrdinalIgnoreCase));
+					var names = byFolder.Select(System.IO.Path.GetFileName).OfType<string>().OrderBy(n => n, System.StringComparer.OrdinalIgnoreCase).ToList();
 					// Each folder's proposals come from one call on that folder's whole sorted
 					// name list.
 					foreach (var proposal in FilenameRules.Propose(names, vocabulary))
