@@ -869,7 +869,7 @@ public partial class DuplicatesDialog : Window
             {
                 // Without a player, video and audio fall to the default case and open with their
                 // associated app.
-                case FileCategory.Video or FileCategory.Audio
+                case FileCategory.Videos or FileCategory.Audio
                     when _mpc is not null:
                     _mpc.LaunchVideo(path);
                     break;
