@@ -528,8 +528,7 @@ public partial class RenameWordsDialog : Window
     private void TestRule_Click(object sender, RoutedEventArgs e)
     {
         // The Test button above the box has no Tag, so it tests the box.
-        var saved = sender is Button { Tag: SavedRuleRow row } ? row : null;
-        Test(saved);
+        Test(sender is Button { Tag: SavedRuleRow row } ? row : null);
     }
 
     private void Test(SavedRuleRow? saved)
