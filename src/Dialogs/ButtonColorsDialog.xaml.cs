@@ -187,11 +187,11 @@ public partial class ButtonColorsDialog : Window
                 mark.BorderBrush = custom && string.Equals(hex, value, StringComparison.OrdinalIgnoreCase)
                     ? ThemeService.Brush("AccentBright") : Fill(hex);
 
-            var worst = ButtonColors.BestInkContrast(look.Fill);
+            var best = ButtonColors.BestInkContrast(look.Fill);
             // For example, a best ratio of 3.2 shows the warning as "3.2:1", while 4.5 or above
             // hides it.
-            warning.Visibility = worst >= 4.5 ? Visibility.Collapsed : Visibility.Visible;
-            warning.Text = $"Hard to read — the best a label can manage on this colour is {worst:0.0}:1. "
+            warning.Visibility = best >= 4.5 ? Visibility.Collapsed : Visibility.Visible;
+            warning.Text = $"Hard to read — the best a label can manage on this colour is {best:0.0}:1. "
                          + "Try something darker or lighter.";
         };
         // First paint from the starting choice. The closure must be stored before this call,
