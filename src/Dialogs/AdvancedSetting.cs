@@ -191,8 +191,7 @@ namespace MpcHcVideoEditor.Dialogs
         {
             // For example, "  F5 " is passed to the write delegate as "F5". Value is left as it
             // was; call Refresh to show what was stored.
-            bool done = _write(text.Trim());
-            return done;
+            return _write(text.Trim());
         }
 
         /// <summary>

@@ -217,21 +217,19 @@ namespace MpcHcVideoEditor.Dialogs
                 _previewTrack.BorderBrush = Fill(Resolve(_border, ThemeService.Current.BorderBrush));
 
                 // The position bar's own opacity, and whether it is shown at all.
-                string bar = Resolve(_fill, ThemeService.Current.TimelinePosition);
-                _previewWash.Background = Fill(bar);
+                _previewWash.Background = Fill(Resolve(_fill, ThemeService.Current.TimelinePosition));
                 _previewWash.Opacity = _opacity;
                 // Collapsed as well as zero width, so a disabled bar takes no space and cannot
                 // show through.
                 _previewWash.Visibility = _barEnabled ? Visibility.Visible : Visibility.Collapsed;
                 _previewWash.Width = _barEnabled ? 180 : 0;
 
-                var mk = Fill(Resolve(_mark, DefaultMark));
                 // Nested fallback. A playhead of "theme" takes the resolved bracket colour, and a
                 // bracket of "theme" in turn yields DefaultMark. If the bracket is none, the inner
                 // call returns "#00000000" and the playhead previews transparent too.
                 caret.Background = Fill(Resolve(_playhead, Resolve(_mark, DefaultMark)));
                 caret.BorderBrush = Fill(Resolve(_border, ThemeService.Current.BorderBrush));
-                mark.Foreground = mk;
+                mark.Foreground = Fill(Resolve(_mark, DefaultMark));
 
                 // One brush instance is shared by every bar.
                 var wave = Fill(Resolve(_waveform, DefaultWaveform));
