@@ -240,7 +240,7 @@ public static class ButtonColors
     /// </summary>
     private static string EdgeFor(string fill)
     {
-        Color base_ = Parse(fill);
+        Color colour = Parse(fill);
         // 0.45 splits dark from light fills. For example, #0000FF has a luminance of about 0.07,
         // so it gets +40 per channel.
         int lift = Luminance(fill) < 0.45 ? 40 : -40;
@@ -251,7 +251,7 @@ public static class ButtonColors
 
         // The edge is always a six-digit opaque colour, because any alpha in the fill is dropped.
         // A light fill such as #F0F0F0 gives #C8C8C8.
-        return $"#{Shift(base_.R):X2}{Shift(base_.G):X2}{Shift(base_.B):X2}";
+        return $"#{Shift(colour.R):X2}{Shift(colour.G):X2}{Shift(colour.B):X2}";
     }
 
     /// <summary>The WCAG contrast ratio between two colours, from their sRGB hex codes.</summary>
