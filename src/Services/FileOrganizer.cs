@@ -128,10 +128,9 @@ public static class FileOrganizer
                 // CreateDirectory does nothing when the folder already exists.
                 Directory.CreateDirectory(targetFolder);
 
-                var name   = move.Name;
                 // A file of the same name already in the kind folder is never overwritten; Free
                 // picks a numbered name beside it instead.
-                var target = Free(Path.Combine(targetFolder, name));
+                var target = Free(Path.Combine(targetFolder, move.Name));
                 File.Move(move.Path, target);
                 moved++;
             }
