@@ -126,7 +126,7 @@ public sealed class SavedRuleRow : INotifyPropertyChanged
     /// because they have words in them, or because their action asks for none.
     /// </summary>
     public IReadOnlyList<SavedLineRow> Rows => [.. Shown.Lines
-        .Where(l => (RuleActions.IsCondition(l.Action) || RuleActions.IsDoing(l.Action))
+        .Where(l => (RuleActions.IsCondition(l.Action) || RuleActions.IsChange(l.Action))
             && (l.Used.Count > 0 || RuleActions.Wordless(l.Action)))
         .Select(l => new SavedLineRow(l))];
 

@@ -21,7 +21,7 @@ public sealed class RenameRule
     /// <summary>A rule is usable once it has a complete condition and a complete change.</summary>
     [JsonIgnore]
     public bool IsUsable =>
-        Complete.Any(l => RuleActions.IsCondition(l.Action)) && Complete.Any(l => RuleActions.IsDoing(l.Action));
+        Complete.Any(l => RuleActions.IsCondition(l.Action)) && Complete.Any(l => RuleActions.IsChange(l.Action));
 
     /// <summary>The rule in one line of text, as the test window shows it.</summary>
     [JsonIgnore]
@@ -29,7 +29,7 @@ public sealed class RenameRule
     {
         get
         {
-            var lines = Complete.Where(l => RuleActions.IsCondition(l.Action) || RuleActions.IsDoing(l.Action))
+            var lines = Complete.Where(l => RuleActions.IsCondition(l.Action) || RuleActions.IsChange(l.Action))
                 .Select(l => RuleActions.IsCondition(l.Action)
                     ? string.Join(" ", l.Terms.Select((t, i) => (i == 0 ? "" : t.Or ? "or " : "and ") + t.Word)
                         .Prepend(l.Action)).TrimEnd()

@@ -28,7 +28,7 @@ public static class RuleActions
     public static bool IsCondition(string? action) => Conditions.Any(c => Is(action, c));
 
     /// <summary>Whether the action is one that changes the name.</summary>
-    public static bool IsDoing(string? action) => !IsCondition(action) && All.Any(a => Is(action, a));
+    public static bool IsChange(string? action) => !IsCondition(action) && All.Any(a => Is(action, a));
 
     public static bool Wordless(string? action) => NoWords.Any(a => Is(action, a));
 }
