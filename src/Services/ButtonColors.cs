@@ -178,7 +178,7 @@ public static class ButtonColors
         // contrast-based ink and the luminance-based edge are not computed here.
         if (string.Equals(choice, NoColour, StringComparison.OrdinalIgnoreCase))
         {
-            return new(ThemePalette.SolidHex(theme.ControlBackground), theme.TextPrimary, theme.BorderBrush);
+            return new(theme.ControlBackground, theme.TextPrimary, theme.BorderBrush);
         }
 
         // An unusable value such as "red" or "#12" is not an error here; it quietly takes the
@@ -198,7 +198,7 @@ public static class ButtonColors
             ButtonFamily.Audio => theme.OperationAudio,
             ButtonFamily.Image => theme.OperationImage,
             ButtonFamily.Other => theme.OperationOther,
-            _ => ThemePalette.SolidHex(theme.ControlBackground),
+            _ => theme.ControlBackground,
         };
 
     /// <summary>Whether the value is a colour the window can print as a brush.</summary>

@@ -35,9 +35,6 @@ public sealed class ThemePalette
     public string OperationImage { get; init; } = "";
     public string OperationOther { get; init; } = "";
 
-    /// <summary>The plain #RRGGBB of a palette colour, for rules that need one solid colour.</summary>
-    public static string SolidHex(string colour) => colour;
-
     public static ThemePalette Daylight { get; } = new()
     {
         Key = "daylight",
