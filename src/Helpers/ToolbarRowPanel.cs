@@ -87,18 +87,18 @@ public sealed class ToolbarRowPanel : Panel
         }
 
         double bottom = 0;
-        foreach (List<UIElement> landed in rows)
+        foreach (List<UIElement> line in rows)
         {
             double settledWidth = 0;
             double settledHeight = 0;
-            // drops counts the expanders on this line, and settledWidth sums only the non-expander
+            // expanders counts this line's expanders, and settledWidth sums only the non-expander
             // widths.
-            int drops = 0;
-            foreach (UIElement child in landed)
+            int expanders = 0;
+            foreach (UIElement child in line)
             {
                 if (IsExpander(child))
                 {
-                    drops++;
+                    expanders++;
                 }
                 else
                 {
@@ -111,10 +111,10 @@ public sealed class ToolbarRowPanel : Panel
             // 120 and each expander gets 60. If the share falls below 8, expanders still take 8,
             // so the line can run past the width.
             double slack = Math.Max(0, final.Width - settledWidth);
-            double expanderWidth = drops > 0 ? Math.Max(ExpanderMinimum, slack / drops) : 0;
+            double expanderWidth = expanders > 0 ? Math.Max(ExpanderMinimum, slack / expanders) : 0;
 
             double x = 0;
-            foreach (UIElement child in landed)
+            foreach (UIElement child in line)
             {
                 double childWidth = IsExpander(child) ? expanderWidth : child.DesiredSize.Width;
                 // Every line is as tall as its tallest entry.
