@@ -581,10 +581,10 @@ public static class TimeInput
         }
 
         // Two decimals, start and end alike.
-        double start2 = Math.Round(from + (Random.Shared.NextDouble() * latest), 2);
+        double clipStart = Math.Round(from + (Random.Shared.NextDouble() * latest), 2);
         // The end is taken from the already rounded start, so a draw landing on 312.347 gives
         // 312.35 to 372.35.
-        result = new Parsed(start2, Math.Round(start2 + length, 2));
+        result = new Parsed(clipStart, Math.Round(clipStart + length, 2));
         return true;
     }
 
@@ -698,7 +698,7 @@ public static class TimeInput
             }
 
             // Unit lookup ignores case, so 5 Min reads like 5 min.
-            if (!Units.TryGetValue(unit, out (double Seconds, string Name) of))
+            if (!Units.TryGetValue(unit, out (double Seconds, string Name) found))
             {
                 error = $"\"{unit}\" is not a unit of time. Use hours, minutes or seconds.";
                 return false;
@@ -706,14 +706,14 @@ public static class TimeInput
 
             // "5h 2sec 3m" is one time, so it needs no order — but two counts of the same unit are not
             // one time bigger, they are a time and then a mistake.
-            if (!seen.Add(of.Name))
+            if (!seen.Add(found.Name))
             {
-                error = $"{of.Name} were given twice.";
+                error = $"{found.Name} were given twice.";
                 return false;
             }
 
             // 1 hour 4 minutes 5 seconds adds 3600 + 240 + 5 = 3845.
-            total += value * of.Seconds;
+            total += value * found.Seconds;
         }
 
         string trailing = spelled[index..].Trim();
