@@ -89,9 +89,9 @@ public sealed class ToolbarRowPanel : Panel
         double bottom = 0;
         foreach (List<UIElement> line in rows)
         {
-            double settledWidth = 0;
-            double settledHeight = 0;
-            // expanders counts this line's expanders, and settledWidth sums only the non-expander
+            double fixedWidth = 0;
+            double lineHeight = 0;
+            // expanders counts this line's expanders, and fixedWidth sums only the non-expander
             // widths.
             int expanders = 0;
             foreach (UIElement child in line)
@@ -102,15 +102,15 @@ public sealed class ToolbarRowPanel : Panel
                 }
                 else
                 {
-                    settledWidth += child.DesiredSize.Width;
+                    fixedWidth += child.DesiredSize.Width;
                 }
-                settledHeight = Math.Max(settledHeight, child.DesiredSize.Height);
+                lineHeight = Math.Max(lineHeight, child.DesiredSize.Height);
             }
 
             // For a width of 500, non-expander entries totaling 380 and two expanders, slack is
             // 120 and each expander gets 60. If the share falls below 8, expanders still take 8,
             // so the line can run past the width.
-            double slack = Math.Max(0, final.Width - settledWidth);
+            double slack = Math.Max(0, final.Width - fixedWidth);
             double expanderWidth = expanders > 0 ? Math.Max(ExpanderMinimum, slack / expanders) : 0;
 
             double x = 0;
@@ -118,10 +118,10 @@ public sealed class ToolbarRowPanel : Panel
             {
                 double childWidth = IsExpander(child) ? expanderWidth : child.DesiredSize.Width;
                 // Every line is as tall as its tallest entry.
-                child.Arrange(new Rect(x, bottom, childWidth, settledHeight));
+                child.Arrange(new Rect(x, bottom, childWidth, lineHeight));
                 x += childWidth;
             }
-            bottom += settledHeight;
+            bottom += lineHeight;
         }
         // The reported height is the sum of the line heights, and the width is always the full
         // width given.
