@@ -337,7 +337,7 @@ public sealed class DuplicateScanner
             using var stream = File.OpenRead(path);
             using var sha = SHA256.Create();
             // A file shorter than 64 KB is read whole here.
-            var head = new byte[(int)Math.Min(SizeToleranceFloor, stream.Length)];
+            var head = new byte[(int)Math.Min(EdgeBytes, stream.Length)];
             stream.ReadExactly(head);
             sha.TransformBlock(head, 0, head.Length, null, 0);
             // The tail is added only past 128 KB so that it cannot overlap the head. For a file of
