@@ -354,19 +354,19 @@ public static class SceneSorter
     }
 
     private static Scene Build(int number, IReadOnlyList<string> paths, bool intoFolders,
-                               IReadOnlyList<double> joins, double sensitivity) =>
-        new(number, paths.Select(p => new ScenePhoto(p)), Certainty(joins, sensitivity)) { MovesToFolder = intoFolders };
+                               IReadOnlyList<double> joins, double threshold) =>
+        new(number, paths.Select(p => new ScenePhoto(p)), Certainty(joins, threshold)) { MovesToFolder = intoFolders };
 
     /// <summary>A set's certainty follows the weakest of the joins inside it.</summary>
-    private static int Certainty(IReadOnlyList<double> joins, double sensitivity)
+    private static int Certainty(IReadOnlyList<double> joins, double threshold)
     {
         if (joins.Count == 0) return 0; // a singleton is a guess about its neighbours, not a measurement of itself
         // room is the distance from the threshold to 100, kept at 1 or more so the division below
         // cannot be by zero.
-        double room = Math.Max(1, TightestSensitivity - sensitivity);
+        double room = Math.Max(1, TightestSensitivity - threshold);
         // The weakest join's lead over the threshold is rescaled onto 0–100. With a threshold of
         // 60 and a weakest join of 80, room is 40 and margin is 50, giving 40 + round(27.5) = 68.
-        double margin = (joins.Min() - sensitivity) * TightestSensitivity / room;
+        double margin = (joins.Min() - threshold) * TightestSensitivity / room;
         // A weakest join at or below the threshold gives 40. The result never leaves the range 1
         // to 95.
         return Math.Clamp(40 + (int)Math.Round(Math.Max(0, margin) * 0.55), 1, 95);
