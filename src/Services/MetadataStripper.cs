@@ -70,7 +70,7 @@ public static class MetadataStripper
             if (length < 0 || position + 12 + length > data.Length)
                 throw new InvalidDataException("The PNG's structure could not be read.");
             string type = Encoding.ASCII.GetString(data, position + 4, 4);
-            if (PngTextChunks.Contains(type)) removed++;
+            if (PngMetadataChunks.Contains(type)) removed++;
             else output.Write(data, position, 12 + length);
             position += 12 + length;
             // Bytes after IEND, and any tail shorter than 12 bytes, are not copied.
@@ -79,7 +79,7 @@ public static class MetadataStripper
         return (output.ToArray(), removed);
     }
 
-    private static readonly HashSet<string> PngTextChunks = new(StringComparer.Ordinal)
+    private static readonly HashSet<string> PngMetadataChunks = new(StringComparer.Ordinal)
         { "tEXt", "zTXt", "iTXt", "eXIf", "tIME" };
 
     /// <summary>WebP metadata travels in EXIF and XMP chunks. Both are dropped,
@@ -178,7 +178,7 @@ public static class MetadataStripper
             int payload = position + 4, payloadLength = segmentLength - 2;
             // True means the segment is kept; for example DQT (0xDB) falls to the default and
             // stays, while APP1 is dropped.
-            bool uninformative = marker switch
+            bool keep = marker switch
             {
                 0xE0 => true,  // APP0: JFIF header
                 0xE2 => StartsWith(data, payload, payloadLength, "ICC_PROFILE\0"), // APP2: only colour profiles stay
@@ -188,7 +188,7 @@ public static class MetadataStripper
                 _ => true, // pictures need it
             };
 
-            if (!uninformative)
+            if (!keep)
             {
                 if (marker == 0xE1 && StartsWith(data, payload, payloadLength, "Exif\0\0")
                     && orientation is null)
