@@ -68,7 +68,7 @@ public sealed class FFmpegService
     /// </summary>
     public async Task<byte[]?> GreyThumbnailAsync(string path, double at, int size, CancellationToken ct)
     {
-        var psi = Start(Tool("ffmpeg"), "-v", "error", "-ss", Seconds(at), "-i", path, "-frames:v", "1",
+        var psi = Start(Tool("ffmpeg"), "-v", "error", "-ss", Num(at), "-i", path, "-frames:v", "1",
             "-vf", $"scale={size}:{size},format=gray", "-f", "rawvideo", "pipe:1");
         using var process = Process.Start(psi)!;
         using var pixels = new MemoryStream();
@@ -102,7 +102,7 @@ public sealed class FFmpegService
     {
         double duration = await GetDurationAsync(input);
         var args = new List<string> { "-i", input };
-        string opacity = Seconds(spec.Opacity), filter;
+        string opacity = Num(spec.Opacity), filter;
         string? textFile = null;
         if (spec.ImagePath is not null)
         {
@@ -119,7 +119,7 @@ public sealed class FFmpegService
             textFile = Path.GetTempFileName();
             await File.WriteAllTextAsync(textFile, spec.Text, ct);
             var (x, y) = Place(spec.Position, "text_w", "text_h");
-            filter = $"[0:v]drawtext=textfile='{FilterPath(textFile)}':expansion=none:fontsize=main_h*{Seconds(spec.SizePercent / 100)}:" +
+            filter = $"[0:v]drawtext=textfile='{FilterPath(textFile)}':expansion=none:fontsize=main_h*{Num(spec.SizePercent / 100)}:" +
                      $"fontcolor=white@{opacity}:x={x}:y={y}[v]";
         }
         args.AddRange(["-filter_complex", filter, "-map", "[v]", "-map", "0:a?", "-c:a", "copy", output]);
@@ -152,7 +152,7 @@ public sealed class FFmpegService
     {
         double duration = await GetDurationAsync(input);
         var (code, _, log) = await RunAsync(Tool("ffmpeg"), ["-hide_banner", "-nostats", "-i", input, "-vn", "-af",
-            $"silencedetect=noise={Seconds(settings.ThresholdDb)}dB:d={Seconds(settings.MinSilenceSeconds)}", "-f", "null", "-"], ct);
+            $"silencedetect=noise={Num(settings.ThresholdDb)}dB:d={Num(settings.MinSilenceSeconds)}", "-f", "null", "-"], ct);
         if (code != 0) throw new InvalidOperationException($"ffmpeg could not listen to {Path.GetFileName(input)}: {LastLines(log)}");
 
         var keep = new List<(double From, double To)>();
@@ -166,7 +166,7 @@ public sealed class FFmpegService
         }
         if (from < duration) keep.Add((from, duration));
 
-        var between = string.Join("+", keep.Select(k => $"between(t,{Seconds(k.From)},{Seconds(k.To)})"));
+        var between = string.Join("+", keep.Select(k => $"between(t,{Num(k.From)},{Num(k.To)})"));
         await RunFFmpegAsync(["-i", input, "-vf", $"select='{between}',setpts=N/FRAME_RATE/TB",
             "-af", $"aselect='{between}',asetpts=N/SR/TB", output],
             keep.Sum(k => k.To - k.From), "Removing silences", Path.GetFileName(input), null, ct);
@@ -188,7 +188,7 @@ public sealed class FFmpegService
         CancellationToken ct = default)
     {
         var scale = $"fps={choice.Fps},scale={choice.Width}:-2:flags=lanczos";
-        var args = new List<string> { "-ss", Seconds(start), "-t", Seconds(end - start), "-i", input, "-an" };
+        var args = new List<string> { "-ss", Num(start), "-t", Num(end - start), "-i", input, "-an" };
         if (choice.Webp) args.AddRange(["-vf", scale]);
         else args.AddRange(["-filter_complex", scale + ",split[a][b];[a]palettegen[p];[b][p]paletteuse"]);
         args.AddRange(["-loop", "0", output]);
@@ -238,7 +238,7 @@ public sealed class FFmpegService
                 var part = Path.Combine(temp.FullName, $"{i}.mkv");
                 var args = new List<string> { "-i", files[i] };
                 if (!sound) args.AddRange(["-f", "lavfi", "-i", "anullsrc=r=48000:cl=stereo"]);
-                args.AddRange(["-map", "0:v:0", "-map", sound ? "0:a:0" : "1:a", "-t", Seconds(duration),
+                args.AddRange(["-map", "0:v:0", "-map", sound ? "0:a:0" : "1:a", "-t", Num(duration),
                     "-vf", $"scale={w}:{h}:force_original_aspect_ratio=decrease,pad={w}:{h}:(ow-iw)/2:(oh-ih)/2,setsar=1,fps={rate}",
                     "-c:v", "libx264", "-pix_fmt", "yuv420p", "-c:a", "aac", "-ar", "48000", "-ac", "2", part]);
                 await RunFFmpegAsync(args, duration, "Preparing", Path.GetFileName(files[i]), i, ct);
@@ -326,5 +326,5 @@ public sealed class FFmpegService
         return psi;
     }
 
-    private static string Seconds(double seconds) => seconds.ToString("0.###", CultureInfo.InvariantCulture);
+    private static string Num(double value) => value.ToString("0.###", CultureInfo.InvariantCulture);
 }
