@@ -68,9 +68,8 @@ public sealed class FFmpegService
     /// </summary>
     public async Task<byte[]?> GreyThumbnailAsync(string path, double at, int size, CancellationToken ct)
     {
-        var psi = Start(Tool("ffmpeg"), "-v", "error", "-ss", Num(at), "-i", path, "-frames:v", "1",
-            "-vf", $"scale={size}:{size},format=gray", "-f", "rawvideo", "pipe:1");
-        using var process = Process.Start(psi)!;
+        using var process = Process.Start(StartInfo(Tool("ffmpeg"), "-v", "error", "-ss", Num(at), "-i", path, "-frames:v", "1",
+            "-vf", $"scale={size}:{size},format=gray", "-f", "rawvideo", "pipe:1"))!;
         using var pixels = new MemoryStream();
         var stderr = process.StandardError.ReadToEndAsync(ct);
         try
@@ -269,7 +268,7 @@ public sealed class FFmpegService
 
     private static async Task<(int Code, string Output, string Error)> RunAsync(string exe, IEnumerable<string> args, CancellationToken ct = default)
     {
-        using var process = Process.Start(Start(exe, args.ToArray()))!;
+        using var process = Process.Start(StartInfo(exe, args.ToArray()))!;
         var output = process.StandardOutput.ReadToEndAsync(ct);
         var error = process.StandardError.ReadToEndAsync(ct);
         try { await process.WaitForExitAsync(ct); }
@@ -286,7 +285,7 @@ public sealed class FFmpegService
     {
         var all = new List<string> { "-hide_banner", "-y", "-nostats", "-progress", "pipe:1" };
         all.AddRange(args);
-        using var process = Process.Start(Start(Tool("ffmpeg"), all.ToArray()))!;
+        using var process = Process.Start(StartInfo(Tool("ffmpeg"), all.ToArray()))!;
         var error = process.StandardError.ReadToEndAsync(ct);
         int total = (int)(totalSeconds * 1000);
         try
@@ -313,7 +312,7 @@ public sealed class FFmpegService
     private static string LastLines(string text)
         => string.Join(" ", text.Trim().Split('\n').TakeLast(3).Select(l => l.Trim()));
 
-    private static ProcessStartInfo Start(string exe, params string[] args)
+    private static ProcessStartInfo StartInfo(string exe, params string[] args)
     {
         var psi = new ProcessStartInfo(exe)
         {
