@@ -286,7 +286,7 @@ public static class FilenameRules
         if (RuleActions.Is(casing, "convert to uppercase"))   return name.ToUpperInvariant();
         // One letter per word: "big-buck-bunny" → "bbb".
         if (!RuleActions.Is(casing, "convert to acronym")) return name;
-        var initials = new System.Text.StringBuilder();
+        var initials = new StringBuilder();
         // Splitting on '_' as well means a joined pair gives two initials: "big_buck-bunny"
         // becomes "bbb".
         foreach (var word in name.Split(['-', '_'], StringSplitOptions.RemoveEmptyEntries))
